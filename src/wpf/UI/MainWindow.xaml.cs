@@ -1,0 +1,1593 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Timers;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Navigation;
+using System.Windows.Threading;
+using WinForms = System.Windows.Forms;
+using ObvoTia.Core;
+using ObvoTia.wpf.UI.Controls;
+using ObvoTia.wpf.UI.Core;
+using ObvoTia.wpf.UI.WelnoriaServiceReference;
+
+namespace ObvoTia.wpf.UI
+{
+    /// <summary>
+    ///   Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private readonly AppState _mh = new AppState();
+        private ApplicationConfiguration _appConfig = new ApplicationConfiguration();
+        private readonly string _appFolder = AppDomain.CurrentDomain.BaseDirectory + TextResolver.xd("oS^FSVLKLc");
+        private readonly Timer _pingTimer = new Timer();
+        private string _lastPlayedTrackSource = "";
+        private readonly BitmapImage _noAlbumImage = new BitmapImage();
+        private MediaServiceClient _musicServiceClient;
+        private TrackDataGrid _trackGrid;
+        private PlaybackController _mm;
+        private PlayerState _currentPlayingState;
+        private UserSession _userSession;
+        private bool _isBrowserExpanded;
+        private bool _isRenaming;
+
+        public MainWindow()
+        {
+            _noAlbumImage.BeginInit();
+            _noAlbumImage.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+            _noAlbumImage.UriSource = new Uri("/images/no_album_art.png", UriKind.RelativeOrAbsolute);
+            _noAlbumImage.EndInit();
+
+            InitializeComponent();
+            InitHtmlWindow();
+
+            _pingTimer.Interval = 5*1000;
+            _pingTimer.Elapsed += _pingTimer_Elapsed;
+
+            _musicServiceClient = new MediaServiceClient(_mh);
+            _musicServiceClient.xv += _musicServiceClient_ServiceSignInReceived;
+            _musicServiceClient.xw += _musicServiceClient_ServiceMediaMessagesReceived;
+
+            addFriendsControl.dC = _musicServiceClient;
+
+            _mm = new PlaybackController(browserView, helpBrowser, _mh);
+            _mm.pq = true;
+            _mm.xy += _mm_OnTrackPlaying;
+            _mm.xz += _mm_OnPlay;
+            _mm.ya += _mm_OnPlayListContextMenuOpening;
+
+            primarySlider.Maximum = 100;
+            primarySlider.Seconds = _mm.bN;
+            primarySlider.ValueChanged += _sliderTrackVolume_OnValueChanged;
+            secondarySlider.Maximum = 100;
+            secondarySlider.Seconds = _mm.bM;
+            secondarySlider.ValueChanged += _sliderBassBoost_OnValueChanged;
+            progressSlider.ValueChanged += _sliderTrackPosition_OnValueChanged;
+            _currentPlayingState = _mm.tv();
+            GroupTracksDataGridBuild();
+            LeftMenuBuild();
+            ConnectService();
+
+            var borderClock = new EdgeShadowBinder(this);
+            borderClock.vr(leftEdgeRectangle);
+            borderClock.vv(rightEdgeRectangle);
+
+            AppBootstrapper.dk();
+            friendsNode.Items.SortDescriptions.Add(new SortDescription(TextResolver.xd("wZ^[ZM"), ListSortDirection.Ascending));
+            playlistsNode.Items.SortDescriptions.Add(new SortDescription(TextResolver.xd("k^X"), ListSortDirection.Ascending));
+        }
+
+        private void _PlayButton_Click(object sender, MouseButtonEventArgs e)
+        {
+            if (!_mm.bK || _mm.S == null)
+            {
+                SelectCurrentTrack();
+            }
+            _mm.tu(_trackGrid.mP[0]);
+        }
+
+        private void _searchTrackbox_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Escape)
+            {
+                ShowTrackList(mainNode, ViewKind.Main);
+            }
+        }
+
+        private void ShowTrackList(TreeViewItem item, ViewKind kind)
+        {
+            item.Focus();
+            string key = item.Tag.ToString();
+            _mm.tm(key);
+            if (_mm.bY.jW.Any())
+            {
+                _trackGrid.HeadersVisibility = DataGridHeadersVisibility.All;
+            }
+            else
+            {
+                _trackGrid.HeadersVisibility = DataGridHeadersVisibility.None;
+            }
+            _trackGrid.jW = _mm.bY.jW;
+            _trackGrid.__n68bab0e137441871f11128d6();
+            if (_mm.bY.kt != null)
+            {
+                _trackGrid.__n91a57f45706cbbc96646f6d3(_mm.bY.kt);
+            }
+            if (_mm.bY.kq != null)
+            {
+                _trackGrid.__n9ea718adebbc36440dff369f(_mm.bY.kq);
+            }
+        }
+
+        public TrackDataGrid CreatePlaylistGrid(ViewKind kind, string color, string name)
+        {
+            _trackGrid = new TrackDataGrid(kind);
+            _trackGrid.Background = new BrushConverter().ConvertFromString(color) as Brush;
+            _trackGrid.MouseDoubleClick += _PlayButton_Click;
+            _trackGrid.KeyUp += _searchTrackbox_KeyUp;
+            _trackGrid.ContextMenuOpening += TrackGrid_ContextMenuOpening;
+            return _trackGrid;
+        }
+
+        private void InitHtmlWindow()
+        {
+            _isBrowserExpanded = false;
+        }
+
+        private void TrackGrid_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            _mm_OnPlayListContextMenuOpening(e);
+        }
+
+        private void HtmlWindow_Error(object sender, WinForms.HtmlElementErrorEventArgs e)
+        {
+            e.Handled = true;
+        }
+
+        private BitmapImage LoadImage(string url)
+        {
+            var image = new BitmapImage();
+            image.BeginInit();
+            image.UriSource = new Uri(url, UriKind.RelativeOrAbsolute);
+            image.EndInit();
+            return image;
+        }
+
+        private void ConnectService()
+        {
+            _musicServiceClient.kz();
+        }
+
+        private void LeftMenuBuild()
+        {
+            new TreeViewItem();
+        }
+
+        /// <summary>
+        ///   Sets up the Grid in the center that stores the MusicManagers play list. Hooks the context menu handlers.
+        /// </summary>
+        private void GroupTracksDataGridBuild()
+        {
+            DataGrid dataGridForMusic;
+            string stringColorForMusicGrid = "";
+            string playListNameForCurrentPlaying = "";
+            var groupTrackItem = new TreeViewItem();
+            foreach (ViewKind enumValues in Enum.GetValues(typeof(ViewKind)))
+            {
+                switch (enumValues)
+                {
+                    case ViewKind.Playlist:
+                        break;
+                    case ViewKind.Friends:
+                        break;
+                    default:
+                        switch (enumValues)
+                        {
+                            case ViewKind.History:
+                                stringColorForMusicGrid = "#111111";
+                                playListNameForCurrentPlaying = "History";
+
+                                groupTrackItem = historyNode;
+                                break;
+                            case ViewKind.Main:
+                                stringColorForMusicGrid = "#ffffffff";
+                                playListNameForCurrentPlaying = TextResolver.xd("\u001C\u0008Y\r\n\r\r");
+
+                                groupTrackItem = mainNode;
+                                break;
+                            case ViewKind.Search:
+                                stringColorForMusicGrid = "#EE8F8F";
+                                playListNameForCurrentPlaying = "Search";
+
+                                groupTrackItem = searchNode;
+                                break;
+                            case ViewKind.Favorites:
+                                stringColorForMusicGrid = "#00FF00";
+                                playListNameForCurrentPlaying = TextResolver.xd("\u001C\r\u000E\n]\u000B\u000B");
+
+                                groupTrackItem = favoritesNode;
+                                break;
+                            case ViewKind.Popular:
+                                stringColorForMusicGrid = "#FF0000";
+                                playListNameForCurrentPlaying = "Popular";
+
+                                groupTrackItem = popularNode;
+                                break;
+                        }
+                        groupTrackItem.Tag = _mm.tl(enumValues, "", enumValues.ToString(), stringColorForMusicGrid, playListNameForCurrentPlaying).jT;
+                        break;
+                }
+            }
+
+            dataGridForMusic = CreatePlaylistGrid(ViewKind.Main, "#FF000000", TextResolver.xd("\u001C\u0008Y\r\n\r\r"));
+            Grid.SetColumn(dataGridForMusic, 1);
+            Grid.SetRow(dataGridForMusic, 1);
+            titleBarGrid.Children.Add(dataGridForMusic);
+            _trackGrid.__n68bab0e137441871f11128d6();
+        }
+
+        public void OnMainNodeClick(object sender, RoutedEventArgs e)
+        {
+            if (_mm.bY.jS != ViewKind.Main)
+            {
+                _mm.tx(mainNode.Tag.ToString(), _trackGrid.mP);
+            }
+        }
+
+        public void OnFavoritesMenuClick(object sender, RoutedEventArgs e)
+        {
+            if (_mm.bY.jS != ViewKind.Favorites)
+            {
+                _mm.tx(favoritesNode.Tag.ToString(), _trackGrid.mP);
+            }
+        }
+
+        public void OnPlaylistSubmenuClick(object sender, RoutedEventArgs e)
+        {
+            var menuItem = (MenuItem) sender;
+            _mm.tx(menuItem.Tag.ToString(), _trackGrid.mP);
+        }
+
+        public void OnPlaylistSubmenuItemClick(object sender, RoutedEventArgs e)
+        {
+            var menuItem = (MenuItem) sender;
+            _mm.tx(menuItem.Tag.ToString(), _trackGrid.mP);
+        }
+
+        public void OnOpenFolderClick(object sender, RoutedEventArgs e)
+        {
+            if (_trackGrid.mP != null && _trackGrid.mP.Count > 0)
+            {
+                Process.Start("explorer.exe", "\"" + Path.GetDirectoryName(_trackGrid.mP[0].Source) + "\"");
+            }
+        }
+
+        public void OnFriendMenuClick(object sender, RoutedEventArgs e)
+        {
+            if (!_mh.cI)
+            {
+                titleLabel.Content = TextResolver.xd("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
+                return;
+            }
+            var menuHeaderItem = (MenuItem) e.Source;
+            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _trackGrid.mP != null && _trackGrid.mP.Any())
+            {
+                var control = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), _trackGrid.mP, _musicServiceClient);
+                control.dA = true;
+                overlayGrid.Children.Add(control);
+            }
+            e.Handled = true;
+        }
+
+        /// <summary>
+        ///   Occurs when the user right clicks on the play list grid. This function builds the context menu and associated click handlers.
+        /// </summary>
+        /// <param name="e"> </param>
+        private void _mm_OnPlayListContextMenuOpening(ContextMenuEventArgs e)
+        {
+            var contextMenu = new ContextMenu();
+
+            var mPlay = new MenuItem
+                            {
+                                Header = TextResolver.xd("~[[\u001FKP\u001FoS^FSVLK")
+                            };
+
+            var mMain = new MenuItem
+                            {
+                                Header = TextResolver.xd("~[[\u001FKP\u001Fr^VQ")
+                            };
+            mMain.Click += OnMainNodeClick;
+            mPlay.Items.Add(mMain);
+            var mFavorites = new MenuItem
+                                 {
+                                     Header = ""
+                                 };
+            mFavorites.Click += OnFavoritesMenuClick;
+            mPlay.Items.Add(mFavorites);
+
+            foreach (TreeViewItem item in playlistsNode.Items)
+            {
+                var mGroup = new MenuItem();
+                mGroup.Header = ((StackPanel) item.Header).Tag;
+                mGroup.Tag = item.Tag;
+                mGroup.Click += OnPlaylistSubmenuClick;
+                mPlay.Items.Add(mGroup);
+            }
+            contextMenu.Items.Add(mPlay);
+
+            var separator = new Separator();
+            separator.Padding = new Thickness(0);
+            separator.Margin = new Thickness(0);
+            separator.Height = 10;
+            contextMenu.Items.Add(separator);
+
+            var mOpenLocation = new MenuItem
+                                    {
+                                        Header = TextResolver.xd("pOZQ\u001FyVSZ\u001FsP\\^KVPQ")
+                                    };
+            mOpenLocation.Click += OnOpenFolderClick;
+            contextMenu.Items.Add(mOpenLocation);
+
+            separator = new Separator();
+            separator.Padding = new Thickness(0);
+            separator.Margin = new Thickness(0);
+            separator.Height = 10;
+            contextMenu.Items.Add(separator);
+
+            var mSendToFriend = new MenuItem
+                                    {
+                                        Header = ""
+                                    };
+            mSendToFriend.Click += OnFriendMenuClick;
+            contextMenu.Items.Add(mSendToFriend);
+
+            if (_userSession != null)
+            {
+                foreach (TreeViewItem friend in friendsNode.Items)
+                {
+                    var mFriend = new MenuItem();
+                    mFriend.Header = friend.Header;
+                    mFriend.Tag = friend.Tag;
+                    mFriend.Click += OnFriendMenuClick;
+                    mSendToFriend.Items.Add(mFriend);
+                }
+            }
+            else
+            {
+                mSendToFriend.IsEnabled = false;
+            }
+
+            var fe = e.Source as FrameworkElement;
+            if (fe != null)
+            {
+                fe.ContextMenu = contextMenu;
+            }
+        }
+
+        private void _mm_OnPlay(TrackInfo trackInfo)
+        {
+            PlayerState playingState = _mm.tv();
+            if (_currentPlayingState != playingState || playingState == PlayerState.IsEnded)
+            {
+                switch (playingState)
+                {
+                    case PlayerState.IsStopped:
+                        pauseStateImage.Visibility = Visibility.Hidden;
+                        break;
+                    case PlayerState.IsBuffering:
+                        pauseStateImage.Visibility = Visibility.Hidden;
+                        break;
+                    case PlayerState.IsPlaying:
+                        pauseStateImage.Visibility = Visibility.Hidden;
+                        break;
+                    case PlayerState.IsPaused:
+                        pauseStateImage.Visibility = Visibility.Visible;
+                        break;
+                    case PlayerState.IsEnded:
+                        if (_mm.bL)
+                        {
+                            _mm.tu();
+                        }
+                        else
+                        {
+                            mPrevious_Click(null, null);
+                        }
+                        pauseStateImage.Visibility = Visibility.Hidden;
+                        break;
+                    default:
+                        pauseStateImage.Visibility = Visibility.Hidden;
+                        break;
+                }
+                stateLabel.Content = _mm.tv().ToString();
+            }
+            progressSlider.Maximum = trackInfo.TotalSeconds;
+            _currentPlayingState = playingState;
+            durationLabel.Content = TimeFormatter.dm(trackInfo.TotalSeconds*1000);
+            durationMirrorLabel.Content = durationLabel.Content;
+            elapsedLabel.Content = TimeFormatter.dm(trackInfo.CurrentSecond*1000);
+            elapsedMirrorLabel.Content = elapsedLabel.Content;
+            progressSlider.Seconds = trackInfo.CurrentSecond;
+
+            if (trackInfo.CurrentSecond == 30 && _mm.T.Source != _lastPlayedTrackSource)
+            {
+                _musicServiceClient.km(_userSession, _mm.T, !(_mm.bY.jS == ViewKind.Popular));
+                _lastPlayedTrackSource = _mm.T.Source;
+            }
+
+            if (!String.IsNullOrEmpty(_mm.T.GetAlbumArtUrl()) &&
+                albumArtImage.Source != null && !albumArtImage.Source.ToString().Contains(TextResolver.xd("WKKO")))
+            {
+                albumArtImage.Source = LoadImage(_mm.T.GetAlbumArtUrl());
+            }
+        }
+
+        private void _sliderTrackPosition_OnValueChanged(int value)
+        {
+            if (_currentPlayingState != PlayerState.HaveNotPlayed)
+            {
+                _mm.ts(value);
+            }
+        }
+
+        private void _sliderBassBoost_OnValueChanged(int value)
+        {
+            if (_currentPlayingState != PlayerState.HaveNotPlayed)
+            {
+                _mm.bM = value;
+            }
+        }
+
+        private void _sliderTrackVolume_OnValueChanged(int value)
+        {
+            if (_currentPlayingState != PlayerState.HaveNotPlayed)
+            {
+                _mm.bN = value;
+            }
+        }
+
+        private void _mm_OnTrackPlaying(TrackInfo info)
+        {
+            titleLabel.Content = info.Title;
+            titleLabel.Content = String.IsNullOrEmpty(info.Artist) ? info.Title : info.Artist + " → " + info.Title;
+
+            durationLabel.Content = TimeFormatter.dm(info.TotalSeconds*1000);
+            durationMirrorLabel.Content = durationLabel.Content;
+
+            playButtonImage.Visibility = Visibility.Hidden;
+            pauseButtonImage.Visibility = Visibility.Visible;
+            qualityLabel.Content = info.Quality;
+            GetFollowingTrackInfoName();
+            // Assumed video else song
+            if (info.Type == 1)
+            {
+                albumArtImage.Visibility = Visibility.Hidden;
+                expandImage.Visibility = Visibility.Visible;
+                browserView.Visibility = Visibility.Visible;
+                expandLabel.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                albumArtImage.Source = null;
+                if (!String.IsNullOrEmpty(info.GetAlbumArtUrl()))
+                {
+                    albumArtImage.Source = LoadImage(info.GetAlbumArtUrl());
+                }
+                else
+                {
+                    albumArtImage.Source = _noAlbumImage;
+                }
+                browserView.Visibility = Visibility.Hidden;
+                expandLabel.Visibility = Visibility.Hidden;
+                expandImage.Visibility = Visibility.Hidden;
+                albumArtImage.Visibility = Visibility.Visible;
+            }
+        }
+
+        private void GetFollowingTrackInfoName()
+        {
+            TrackInfo nextTrackInfo = _mm.tr();
+            if (nextTrackInfo != null)
+            {
+                currentTrackLabel.Content = (String.IsNullOrEmpty(nextTrackInfo.Artist) ? nextTrackInfo.Title : nextTrackInfo.Artist + " → " + nextTrackInfo.Title);
+            }
+            else
+            {
+                currentTrackLabel.Content = TextResolver.xd("qPQZ");
+            }
+        }
+
+        private void _tvtvHits_MouseLeftButtonUp(object aSender, MouseButtonEventArgs e)
+        {
+            navigationTree.ContextMenu = null;
+
+            var treeViewItem = FindAnchestor<TreeViewItem>(e.OriginalSource as DependencyObject) as TreeViewItem;
+            if (treeViewItem != null)
+            {
+                treeViewItem.Focus();
+                e.Handled = true;
+            }
+        }
+
+        static DependencyObject FindAnchestor<T>(DependencyObject current)
+        {
+            while (current != null && current.GetType() != typeof(T))
+            {
+                current = VisualTreeHelper.GetParent(current);
+            }
+
+            return current;
+        }
+
+        private void _tvItem_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+        }
+
+        private void _tvItemAllMusic_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            ShowTrackList((TreeViewItem) sender, ViewKind.Playlist);
+        }
+
+        private void _tvItemPartners_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            ShowTrackList((TreeViewItem) sender, ViewKind.Friends);
+        }
+
+        private void _tvtvHits_MouseLeftButtonUp2(object aSender, MouseButtonEventArgs e)
+        {
+            var contextMenu = new ContextMenu();
+
+            var mSendCurrent = new MenuItem
+                                   {
+                                       Header = TextResolver.xd("lZQ[\u001FLPQX\u001F\\JMMZQKSF\u001FOS^FVQX")
+                                   };
+            mSendCurrent.Click += _tvHitsHeader_MouseLeftButtonUp_GrabPopularTracksToReceivedGroup;
+            contextMenu.Items.Add(mSendCurrent);
+
+            var mSendSelected = new MenuItem
+                                    {
+                                        Header = TextResolver.xd("lZQ[\u001FLZSZ\\KZ[\u001FLPQXL")
+                                    };
+            mSendSelected.Click += _tvHitsHeader_MouseLeftButtonUp_GrabPartnerTracksToReceivedGroup;
+            contextMenu.Items.Add(mSendSelected);
+
+            var mAddPartner = new MenuItem
+                                  {
+                                      Header = TextResolver.xd("~[[\u001F^\u001FYMVZQ[")
+                                  };
+            mAddPartner.Click += AddPartnerMenuHandler;
+            contextMenu.Items.Add(mAddPartner);
+
+            if (_userSession != null)
+            {
+                if (_currentPlayingState != PlayerState.IsPlaying || _mm.T.Type == 0)
+                {
+                    mSendCurrent.IsEnabled = false;
+                }
+                if (_trackGrid.mP == null || !_trackGrid.mP.Any())
+                {
+                    mSendSelected.IsEnabled = false;
+                }
+            }
+            else
+            {
+                mSendCurrent.IsEnabled = false;
+                mSendSelected.IsEnabled = false;
+                mAddPartner.Header = TextResolver.xd("lVXQ\u001FVQ\u001FKP\u001F^[[\u001F^\u001FYMVZQ[");
+                mAddPartner.Click += _mi_LogIn_Click;
+                mAddPartner.IsEnabled = false;
+            }
+
+            navigationTree.ContextMenu = contextMenu;
+        }
+
+        private void _tvtvReceivedByPartner_MouseLeftButtonUp(object aSender, MouseButtonEventArgs e)
+        {
+            var contextMenu = new ContextMenu();
+
+            var mAddPartner = new MenuItem
+                                  {
+                                      Header = TextResolver.xd("~[[\u001F^\u001FYMVZQ[")
+                                  };
+            mAddPartner.Click += AddPartnerMenuHandler;
+            if (_userSession == null)
+            {
+                mAddPartner.Header = TextResolver.xd("lVXQ\u001FVQ\u001FKP\u001F^[[\u001F^\u001FYMVZQ[");
+                mAddPartner.Click += _mi_LogIn_Click;
+                mAddPartner.IsEnabled = false;
+            }
+            contextMenu.Items.Add(mAddPartner);
+
+            ((TreeViewItem) aSender).ContextMenu = contextMenu;
+        }
+
+        private void PlaylistsNode_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var contextMenu = new ContextMenu();
+
+            var mNewPlaylist = new MenuItem
+                                   {
+                                       Header = TextResolver.xd("qZH\u001FoS^FSVLK")
+                                   };
+            mNewPlaylist.Click += NewPlaylist_Click;
+            contextMenu.Items.Add(mNewPlaylist);
+
+            ((TreeViewItem) sender).ContextMenu = contextMenu;
+        }
+
+        private void PlaylistItem_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var contextMenu = new ContextMenu();
+
+            var mRename = new MenuItem
+                              {
+                                  Header = TextResolver.xd("mZQ^RZ")
+                              };
+            mRename.Click += RenamePlaylist_Click;
+            contextMenu.Items.Add(mRename);
+
+            var mAddMusic = new MenuItem
+                                {
+                                    Header = TextResolver.xd("~[[\u001FrJLV\\\u001FYMPR\u001F|PROJKZM")
+                                };
+            mAddMusic.Click += AddMusicFromComputer_Click;
+            contextMenu.Items.Add(mAddMusic);
+
+            var mDelete = new MenuItem
+                              {
+                                  Header = TextResolver.xd("{ZSZKZ")
+                              };
+            mDelete.Click += DeletePlaylist_Click;
+            contextMenu.Items.Add(mDelete);
+
+            ((TreeViewItem) sender).ContextMenu = contextMenu;
+        }
+
+        private void GroupItem_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var contextMenu = new ContextMenu();
+
+            var mAddMusic = new MenuItem
+                                {
+                                    Header = TextResolver.xd("~[[\u001FrJLV\\\u001FYMPR\u001F|PROJKZM")
+                                };
+            mAddMusic.Click += AddMusicFromComputer_Click;
+            contextMenu.Items.Add(mAddMusic);
+
+            ((TreeViewItem) sender).ContextMenu = contextMenu;
+        }
+
+        private void PlaylistItem_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (Key.Delete == e.Key && !_isRenaming)
+            {
+                DeletePlaylist((TreeViewItem) sender);
+            }
+        }
+
+        private void _tvHitsHeader_MouseLeftButtonUp_GrabPartnerTracksToReceivedGroup(object aSender, RoutedEventArgs e)
+        {
+            var menuHeaderItem = (TreeViewItem) navigationTree.SelectedItem;
+            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _trackGrid.mP != null && _trackGrid.mP.Any())
+            {
+                var contro2 = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), _trackGrid.mP, _musicServiceClient);
+                contro2.dA = true;
+                overlayGrid.Children.Add(contro2);
+            }
+        }
+
+        private void RenamePlaylist_Click(object sender, RoutedEventArgs e)
+        {
+            SetRenameMode(true, (TreeViewItem) navigationTree.SelectedItem, false);
+        }
+
+        private void DeletePlaylist_Click(object sender, RoutedEventArgs e)
+        {
+            DeletePlaylist((TreeViewItem) navigationTree.SelectedItem);
+        }
+
+        private void DeletePlaylist(TreeViewItem item)
+        {
+            if (MessageBox.Show(string.Concat(TextResolver.xd("~MZ\u001FFPJ\u001FLJMZ\u001FFPJ\u001FH^QK\u001FKP\u001F[ZSZKZ\u001FOS^FSVLK\u001F\u0018"), ((StackPanel) item.Header).Tag, TextResolver.xd("\u0018\u001F\0")),
+                                TextResolver.xd("{ZSZKZ\u001FoS^FSVLK"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+            {
+                _mm.uf(_appFolder, ((StackPanel) item.Header).Tag.ToString());
+                playlistsNode.Items.Remove(item);
+            }
+        }
+
+        private void SetRenameMode(bool isEditing, TreeViewItem aSender, bool isCancel)
+        {
+            var stack = aSender.Header as StackPanel;
+            _isRenaming = isEditing;
+            if (isEditing)
+            {
+                ((TextBlock) (stack.Children[0])).Visibility = Visibility.Collapsed;
+                ((TextBox) (stack.Children[1])).Visibility = Visibility.Visible;
+                ((TextBox) (stack.Children[1])).Focus();
+                return;
+            }
+            if (isCancel)
+            {
+                ((TextBox) (stack.Children[1])).Text = ((TextBlock) (stack.Children[0])).Text;
+            }
+            else
+            {
+                string oldName = ((TextBlock) (stack.Children[0])).Text;
+                string newName = ((TextBox) (stack.Children[1])).Text;
+                if (oldName == newName)
+                {
+                    return;
+                }
+                foreach (TreeViewItem item in playlistsNode.Items)
+                {
+                    if (item.Name.ToString().ToLower() == newName.ToLower())
+                    {
+                        return;
+                    }
+                }
+                var regex = new Regex("");
+                newName = regex.Replace(newName, "");
+                if (oldName != newName && !String.IsNullOrEmpty(newName))
+                {
+                    ((TextBlock) (stack.Children[0])).Text = ((TextBox) (stack.Children[1])).Text;
+                    stack.Tag = ((TextBox) (stack.Children[1])).Text;
+                    _mm.ue(_appFolder, oldName, newName);
+                    playlistsNode.Items.Refresh();
+                }
+            }
+            ((TextBlock) (stack.Children[0])).Visibility = Visibility.Visible;
+            ((TextBox) (stack.Children[1])).Visibility = Visibility.Collapsed;
+        }
+
+        private void _tvHitsHeader_MouseLeftButtonUp_GrabPopularTracksToReceivedGroup(object sender, RoutedEventArgs e)
+        {
+            var menuHeaderItem = (TreeViewItem) navigationTree.SelectedItem;
+            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _mm.T != null)
+            {
+                IList<TrackInfo> tis = new List<TrackInfo>();
+                tis.Add(_mm.T);
+                var contro2 = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), tis, _musicServiceClient);
+                contro2.dA = true;
+                overlayGrid.Children.Add(contro2);
+            }
+        }
+
+        private void mNext_Click(object sender, MouseButtonEventArgs e)
+        {
+            TrackInfo track = _trackGrid.__nfc2845d2a23b825b39669993();
+            _trackGrid.__nd6a227d6c24cfa8f05313a6a(track);
+            SelectCurrentTrack();
+            _mm.tu(track);
+        }
+
+        private void _home_PausePlayButton_Click(object sender, MouseButtonEventArgs e)
+        {
+            playButtonImage.Visibility = Visibility.Hidden;
+            pauseButtonImage.Visibility = Visibility.Visible;
+            if (_currentPlayingState == PlayerState.IsPlaying)
+            {
+                _mm.tq();
+                playButtonImage.Visibility = Visibility.Visible;
+                pauseButtonImage.Visibility = Visibility.Hidden;
+            }
+        }
+
+        private void mPrevious_Click(object sender, MouseButtonEventArgs e)
+        {
+            TrackInfo track = _mm.S;
+            _trackGrid.__nd6a227d6c24cfa8f05313a6a(track);
+            SelectCurrentTrack();
+            _mm.tu(track);
+        }
+
+        private void _playTrackOrPlaylist_Click(object sender, MouseButtonEventArgs e)
+        {
+            playButtonImage.Visibility = Visibility.Visible;
+            pauseButtonImage.Visibility = Visibility.Hidden;
+            if (_currentPlayingState != PlayerState.IsPaused)
+            {
+                _mm.tp();
+                playButtonImage.Visibility = Visibility.Hidden;
+                pauseButtonImage.Visibility = Visibility.Visible;
+            }
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            _mm.ug(_appFolder);
+
+            foreach (PlaylistEntry playlist in _mm.bO)
+            {
+                PushTvStack(playlist);
+            }
+
+            if (File.Exists(string.Format(TextResolver.xd("D\u000FB~OO|PQYVX\u0011SK\\"), AppDomain.CurrentDomain.BaseDirectory)))
+            {
+                _appConfig = ConfigStorage.il<ApplicationConfiguration>(string.Format(TextResolver.xd("D\u000FB~OO|PQYVX\u0011SK\\"), AppDomain.CurrentDomain.BaseDirectory));
+                if (_appConfig.MusicManagerRandomMode)
+                {
+                    _bShuffle_On_MouseDown(null, null);
+                }
+                if (_appConfig.UserLogin != null)
+                    emailTextBox.Text = _appConfig.UserLogin.Email;
+                if (_appConfig.MusicManagerRepeatMode)
+                {
+                    _mm.bL = true;
+                    _bRepeat_On_MouseDown(null, null);
+                }
+
+                if (_appConfig.FavoriteTracks.Any())
+                {
+                    if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[1].Source))
+                    {
+                        favoriteSlot1.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot1.ToolTip = _appConfig.FavoriteTracks[1].Artist + " → " + _appConfig.FavoriteTracks[1].Title;
+                    }
+                    if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[2].Source))
+                    {
+                        favoriteSlot2.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot2.ToolTip = _appConfig.FavoriteTracks[2].Artist + " → " + _appConfig.FavoriteTracks[2].Title;
+                    }
+                    if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[3].Source))
+                    {
+                        favoriteSlot3.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot3.ToolTip = _appConfig.FavoriteTracks[3].Artist + " → " + _appConfig.FavoriteTracks[3].Title;
+                    }
+                    if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[4].Source))
+                    {
+                        favoriteSlot4.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot4.ToolTip = _appConfig.FavoriteTracks[4].Artist + " → " + _appConfig.FavoriteTracks[4].Title;
+                    }
+                    if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[5].Source))
+                    {
+                        favoriteSlot5.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot5.ToolTip = _appConfig.FavoriteTracks[5].Artist + " → " + _appConfig.FavoriteTracks[5].Title;
+                    }
+                    if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[6].Source))
+                    {
+                        favoriteSlot6.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot6.ToolTip = _appConfig.FavoriteTracks[6].Artist + " → " + _appConfig.FavoriteTracks[6].Title;
+                    }
+                }
+                try
+                {
+                    if (_appConfig.UserLogin != null)
+                        _musicServiceClient.SignIn(_appConfig.UserLogin.Email, _appConfig.UserLogin.Password);
+                    if (_userSession != null)
+                        _musicServiceClient.SignOut(_userSession);
+                }
+                catch (Exception)
+                {
+                    throw;
+                }
+                ShowTrackList(mainNode, ViewKind.Main);
+            }
+            else
+            {
+                ShowTrackList(popularNode, ViewKind.Popular);
+            }
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            try
+            {
+                _appConfig.MusicManagerRandomMode = _mm.bK;
+                _appConfig.MusicManagerRepeatMode = _mm.bL;
+
+                _mm.ud(_appFolder);
+
+                ConfigStorage.ik(string.Format(TextResolver.xd("D\u000FB~OO|PQYVX\u0011SK\\"), AppDomain.CurrentDomain.BaseDirectory), _appConfig);
+                if (_userSession != null)
+                    _musicServiceClient.SignOut(_userSession);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        private void musicManager_MouseMove(object sender, MouseEventArgs e)
+        {
+        }
+
+        private void musicManager_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+        }
+
+        private void _mSackright_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.LeftButton == MouseButtonState.Pressed)
+                DragMove();
+        }
+
+        private void _bRepeat_Off_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            _mm.bL = false;
+            repeatOffImage.Visibility = Visibility.Hidden;
+            repeatOffIndicator.Visibility = Visibility.Hidden;
+            repeatOnImage.Visibility = Visibility.Visible;
+        }
+
+        private void _bShuffle_Off_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            _mm.bK = false;
+            shuffleOffImage.Visibility = Visibility.Hidden;
+            shuffleOffIndicator.Visibility = Visibility.Hidden;
+            shuffleOnImage.Visibility = Visibility.Visible;
+
+            GetFollowingTrackInfoName();
+        }
+
+        private void _bRepeat_On_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            _mm.bL = true;
+            repeatOffImage.Visibility = Visibility.Visible;
+            repeatOffIndicator.Visibility = Visibility.Visible;
+            repeatOnImage.Visibility = Visibility.Hidden;
+        }
+
+        private void _bShuffle_On_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            _mm.bK = true;
+            shuffleOffImage.Visibility = Visibility.Visible;
+            shuffleOffIndicator.Visibility = Visibility.Visible;
+            shuffleOnImage.Visibility = Visibility.Hidden;
+
+            GetFollowingTrackInfoName();
+        }
+
+        private void _tb_SearchTrackbox_KeyDown(object sender, KeyEventArgs e)
+        {
+            e.Handled = false;
+            if (e.Key == Key.Escape || String.IsNullOrEmpty(filterTextBox.Text))
+            {
+                _trackGrid.__nd0dca61395d2bf7d89bfa8fb();
+                filterTextBox.Text = "";
+            }
+            else
+            {
+                _trackGrid.__n20cbd415d01aecf294136ba5(filterTextBox.Text);
+            }
+            if (e.Key == Key.Return)
+            {
+                e.Handled = true;
+            }
+        }
+
+        private void tbGroupItemChildHeader_TextChanged(object sender, KeyEventArgs e)
+        {
+            e.Handled = false;
+            var tb = (TextBox) sender;
+            if (e.Key == Key.Escape)
+            {
+                SetRenameMode(false, (TreeViewItem) ((StackPanel) (tb.Parent)).Parent, true);
+                e.Handled = true;
+            }
+            if (e.Key == Key.Return && tb.Text.Length > 0)
+            {
+                SetRenameMode(false, (TreeViewItem) ((StackPanel) (tb.Parent)).Parent, false);
+                e.Handled = true;
+            }
+        }
+
+        private void tbGroupItemChildHeader_KeyUp(object sender, KeyEventArgs e)
+        {
+            e.Handled = false;
+            var tb = (TextBox) sender;
+            if (e.Key == Key.Escape)
+            {
+                SetRenameMode(false, (TreeViewItem) ((StackPanel) (tb.Parent)).Parent, true);
+                e.Handled = true;
+            }
+            if (e.Key == Key.Return && tb.Text.Length > 0)
+            {
+                SetRenameMode(false, (TreeViewItem) ((StackPanel) (tb.Parent)).Parent, false);
+                e.Handled = true;
+            }
+        }
+
+        public void OnRenameBoxLostFocus(object sender, RoutedEventArgs e)
+        {
+            e.Handled = true;
+            var tb = (TextBox) sender;
+            SetRenameMode(false, (TreeViewItem) ((StackPanel) tb.Parent).Parent, true);
+        }
+
+        private void tbtbSearch_TrackBox_KeyDown(object sender, KeyEventArgs e)
+        {
+            e.Handled = false;
+            if (e.Key == Key.Return)
+            {
+                ShowTrackList(searchNode, ViewKind.Search);
+                _trackGrid.__n5efa1326157c408114ec2874();
+
+                _mm.ub(searchTextBox.Text);
+                e.Handled = true;
+            }
+            else if (e.Key == Key.Escape)
+            {
+                ShowTrackList(mainNode, ViewKind.Main);
+                searchTextBox.Text = "";
+            }
+        }
+
+        private void _bMinimize_Uptop_Click(object sender, RoutedEventArgs e)
+        {
+            this.WindowState = System.Windows.WindowState.Minimized;
+        }
+
+        private void _bFullMaxView_Uptop_Click(object sender, RoutedEventArgs e)
+        {
+            if (WindowState == System.Windows.WindowState.Maximized)
+                WindowState = System.Windows.WindowState.Normal;
+            else
+                WindowState = System.Windows.WindowState.Maximized;
+        }
+
+        /// <summary>
+        /// Closes the window.
+        /// </summary>
+        private void _bCloseProgram_Uptop_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        private void WebBrowserPlayer_Navigated(object sender, NavigationEventArgs e)
+        {
+            BrowserHelper.ic((WebBrowser) sender, true);
+            _mm.pq = false;
+        }
+
+        private void NewPlaylist_Click(object sender, RoutedEventArgs e)
+        {
+            int index = 0;
+            bool isFound = false;
+            while (true)
+            {
+                index++;
+                foreach (TreeViewItem item in playlistsNode.Items)
+                {
+                    if (item.Tag.ToString().ToLower() == index.ToString().ToLower())
+                    {
+                        isFound = true;
+                        break;
+                    }
+                }
+                if (!isFound)
+                {
+                    break;
+                }
+                isFound = false;
+            }
+
+            PlaylistEntry playlist = _mm.tl(ViewKind.Playlist, "", index.ToString(), "", "");
+            PushTvStack(playlist);
+        }
+
+        private void AddMusicFromComputer_Click(object sender, RoutedEventArgs e)
+        {
+            string selectedPath = null;
+            try
+            {
+                using (var dialog = new WinForms.FolderBrowserDialog())
+                {
+                    dialog.Description = TextResolver.xd("lZSZ\\K\u001FKWZ\u001F[VMZ\\KPMF\u001FHWZMZ\u001FFPJ\u001FHPJS[\u001FSVTZ\u001FKP\u001FLZ^M\\W\u001FYPM\u001FRJLV\\\u001F^Q[\u001F^[[\u001FKP\u001FKWZ\u001F\\JMMZQK\u001FOS^FSVLK\u0011");
+                    if (!String.IsNullOrEmpty(_appConfig.LastFolderAccessed) && Directory.Exists(_appConfig.LastFolderAccessed))
+                    {
+                        dialog.SelectedPath = _appConfig.LastFolderAccessed;
+                    }
+                    dialog.ShowNewFolderButton = true;
+                    WinForms.DialogResult result = dialog.ShowDialog();
+                    if (result == WinForms.DialogResult.OK)
+                    {
+                        selectedPath = dialog.SelectedPath;
+                        _appConfig.LastFolderAccessed = dialog.SelectedPath;
+                    }
+                    _mm.uc(selectedPath);
+                }
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        private void _mi_Empty_Click(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private ContextMenu _GetContextMenu()
+        {
+            if (_userSession == null)
+            {
+                UserLogin();
+                return null;
+            }
+
+            var contextMenu = new ContextMenu();
+
+            var mAddPartner = new MenuItem
+                                  {
+                                      Header = TextResolver.xd("~[[\u001F^\u001FYMVZQ[")
+                                  };
+            mAddPartner.Click += AddPartnerMenuHandler;
+            contextMenu.Items.Add(mAddPartner);
+            var mSignOut = new MenuItem
+                               {
+                                   Header = TextResolver.xd("lVXQ\u001FPJK")
+                               };
+            mSignOut.Click += _mi_SignOut_Click;
+            contextMenu.Items.Add(mSignOut);
+            return contextMenu;
+        }
+
+        private ContextMenu _GetPartnerTreeViewContextMenu()
+        {
+            var contextMenu = new ContextMenu();
+
+            var mNewPlaylist = new MenuItem
+                                   {
+                                       Header = TextResolver.xd("qZH\u001FoS^FSVLK")
+                                   };
+            mNewPlaylist.Click += NewPlaylist_Click;
+            contextMenu.Items.Add(mNewPlaylist);
+            var mAddMusic = new MenuItem
+                                {
+                                    Header = TextResolver.xd("~[[\u001FrJLV\\\u001FYMPR\u001F|PROJKZM")
+                                };
+            mAddMusic.Click += AddMusicFromComputer_Click;
+            contextMenu.Items.Add(mAddMusic);
+
+            return contextMenu;
+        }
+
+        private void PushTvStack(PlaylistEntry playTrackingList)
+        {
+            var item = new TreeViewItem();
+            item.Tag = playTrackingList.jT;
+
+            var stack = new StackPanel();
+            stack.Orientation = Orientation.Horizontal;
+
+            var textBlock = new TextBlock();
+            textBlock.Text = playTrackingList.Name;
+            textBlock.Foreground = Brushes.LightGray;
+            textBlock.Padding = new Thickness(5, 0, 0, 0);
+            stack.Children.Add(textBlock);
+
+            var textBox = new TextBox();
+            textBox.BorderBrush = Brushes.Transparent;
+            textBox.Background = Brushes.Transparent;
+            textBox.Foreground = Brushes.White;
+            textBox.Text = playTrackingList.Name;
+            textBox.MaxLength = 25;
+            textBox.Height = 20;
+            textBox.Visibility = Visibility.Collapsed;
+            textBox.AcceptsReturn = false;
+            textBox.AcceptsTab = false;
+            textBox.KeyUp += tbGroupItemChildHeader_TextChanged;
+            textBox.LostFocus += OnRenameBoxLostFocus;
+            stack.Children.Add(textBox);
+
+            stack.Tag = playTrackingList.Name;
+            item.Header = stack;
+            item.Padding = new Thickness(2, 1, 2, 1);
+            item.MouseLeftButtonUp += _tvItemAllMusic_MouseLeftButtonUp;
+            item.PreviewMouseRightButtonUp += PlaylistItem_PreviewMouseRightButtonUp;
+            item.PreviewKeyDown += PlaylistItem_PreviewKeyDown;
+            item.Foreground = Brushes.White;
+            item.Tag = playTrackingList.jT;
+            playlistsNode.Items.Add(item);
+            playlistsNode.IsExpanded = true;
+        }
+
+        private void AddFriendNode(string name, string friendsId, Brush brushColor)
+        {
+            if (!_mm.pr.Where(p => p.Name == friendsId).Any())
+            {
+                _mm.tl(ViewKind.Friends, friendsId, friendsId, "", "");
+            }
+
+            var item = new TreeViewItem();
+            item.Tag = friendsId;
+            item.Header = name;
+            item.Padding = new Thickness(2, 3, 2, 0);
+            item.MouseRightButtonUp += _tvtvHits_MouseLeftButtonUp2;
+            item.MouseLeftButtonUp += _tvItemAllMusic_MouseLeftButtonUp;
+            item.Foreground = brushColor;
+            friendsNode.Items.Add(item);
+            friendsNode.IsExpanded = true;
+        }
+
+        private void ColorTvStack()
+        {
+            Brush brushColor = Brushes.Gray;
+            foreach (TreeViewItem item in friendsNode.Items)
+            {
+                item.Foreground = brushColor;
+            }
+        }
+
+        private void SortTvStack()
+        {
+            var items = friendsNode.Items;
+            IList<TreeViewItem> newCopy = new List<TreeViewItem>();
+            IList<TreeViewItem> endCopy = new List<TreeViewItem>();
+            foreach (TreeViewItem item in items)
+            {
+                if (item.Foreground == Brushes.White)
+                {
+                    newCopy.Add(item);
+                }
+                else
+                {
+                    endCopy.Add(item);
+                }
+            }
+
+            friendsNode.Items.Clear();
+
+            foreach (TreeViewItem item in newCopy)
+            {
+                friendsNode.Items.Add(item);
+            }
+
+            foreach (TreeViewItem item in endCopy)
+            {
+                friendsNode.Items.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Adds names to the left panel.
+        /// </summary>
+        /// <param name="name">Name to Display on Menu Item</param>
+        /// <param name="friendsId">Friend's ID</param>
+        /// <param name="status">1 shows the friend grayed out.</param>
+        private void AddToTvStack(string name, string friendsId, int status)
+        {
+            Brush brushColor = Brushes.White;
+            if (status == 1)
+            {
+                brushColor = Brushes.Gray;
+            }
+
+            if (friendsNode.Dispatcher.CheckAccess())
+            {
+                var item = friendsNode.Items.Cast<TreeViewItem>().Where(p => p.Tag.ToString() == friendsId).FirstOrDefault();
+                if (item != null)
+                {
+                    item.Foreground = brushColor;
+                    return;
+                }
+
+                AddFriendNode(name, friendsId, brushColor);
+            }
+            else
+            {
+                friendsNode.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) (() => AddFriendNode(name, friendsId, brushColor)));
+            }
+        }
+
+        private void ClearFriendTvStack(string name)
+        {
+            var item = friendsNode.Items.Cast<TreeViewItem>().Where(p => p.Tag.ToString() == name).FirstOrDefault();
+            if (item != null)
+                friendsNode.Items.Remove(item);
+        }
+
+        private void _sPartnerController_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var contextMenu = _GetPartnerTreeViewContextMenu();
+            if (contextMenu != null)
+            {
+                contextMenu.PlacementTarget = settingsMenuLabel;
+                contextMenu.Placement = PlacementMode.Bottom;
+                contextMenu.IsOpen = true;
+            }
+        }
+
+        private void _sPartnerController_MouseLeftButtonUp2(object sender, MouseButtonEventArgs e)
+        {
+            if (!_mh.cI)
+            {
+                titleLabel.Content = TextResolver.xd("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
+                return;
+            }
+            var contextMenu = _GetContextMenu();
+            if (contextMenu != null)
+            {
+                contextMenu.PlacementTarget = userNameLabel;
+                contextMenu.Placement = PlacementMode.Bottom;
+                contextMenu.IsOpen = true;
+            }
+        }
+
+        private void ShowLoginPopup()
+        {
+            if (!_mh.cI)
+            {
+                titleLabel.Content = TextResolver.xd("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
+                return;
+            }
+            if (!_musicServiceClient.eu)
+            {
+                loginPopup.Placement = PlacementMode.Center;
+                loginPopup.StaysOpen = false;
+                loginPopup.IsOpen = true;
+            }
+        }
+
+        private void UserLogin()
+        {
+            ShowLoginPopup();
+        }
+
+        private void _mi_SignOut_Click(object sender, RoutedEventArgs e)
+        {
+            if (!_musicServiceClient.eu)
+            {
+                _pingTimer.Enabled = false;
+                _musicServiceClient.SignOut(_userSession);
+            }
+        }
+
+        private void AddPartnerMenuHandler(object sender, RoutedEventArgs e)
+        {
+            if (!_musicServiceClient.eu && _userSession != null)
+            {
+                addFriendsControl.dA = true;
+            }
+        }
+
+        private void _mi_LogIn_Click(object sender, RoutedEventArgs e)
+        {
+            ShowLoginPopup();
+        }
+
+        private void LogInButton_Click(object sender, RoutedEventArgs e)
+        {
+            loginMessageLabel.Foreground = Brushes.Yellow;
+            loginMessageLabel.Content = "";
+            _musicServiceClient.SignIn(emailTextBox.Text, passwordBox.Password);
+        }
+
+        private void _musicServiceClient_ServiceSignInReceived(UserSession userSession)
+        {
+            _userSession = userSession;
+            if (userSession != null)
+            {
+                friendsNode.Items.Clear();
+
+                addFriendsControl.di = userSession;
+                userNameLabel.Content = userSession.DisplayName + " ☻";
+                loginPopup.IsOpen = false;
+                _musicServiceClient.ky(userSession);
+                _pingTimer.Enabled = true;
+
+                _appConfig.UserLogin = new Core.UserLogin
+                                           {
+                                               Email = emailTextBox.Text,
+                                               Password = passwordBox.Password
+                                           };
+                loginMessageLabel.Content = "";
+            }
+            else
+            {
+                userNameLabel.Content = "";
+                if (loginPopup.IsOpen)
+                {
+                    loginMessageLabel.Foreground = Brushes.Orange;
+                    loginMessageLabel.Content = TextResolver.xd("sPXVQ\u001Fy^VSZ[");
+                }
+                else
+                {
+                    ColorTvStack();
+                }
+
+                _appConfig.UserLogin = null;
+            }
+        }
+
+        private void _pingTimer_Elapsed(object sender, ElapsedEventArgs e)
+        {
+            if (_userSession != null && !_musicServiceClient.ex)
+            {
+                _pingTimer.Enabled = false;
+                _musicServiceClient.ky(_userSession);
+            }
+        }
+
+        private void _musicServiceClient_ServiceMediaMessagesReceived(IList<String> items)
+        {
+            if (items != null)
+            {
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal,
+                                       (Action) (() => PartnerMatchNameMenuItemsCallback(items)));
+            }
+
+            if (_userSession != null)
+            {
+                _pingTimer.Enabled = true;
+            }
+        }
+
+        private void _control_SendFriendTagID_HasMouseCapture(object sender, MouseButtonEventArgs e)
+        {
+            e.Handled = true;
+        }
+
+        private void _btnSearchMonitor_Maximize_Uptop_Click(object sender, MouseButtonEventArgs e)
+        {
+            if (!_isBrowserExpanded)
+            {
+                _isBrowserExpanded = true;
+
+                var margin = browserView.Margin;
+
+                browserView.ClearValue(FrameworkElement.WidthProperty);
+                browserView.ClearValue(FrameworkElement.HeightProperty);
+
+                browserView.Width = Double.NaN;
+                browserView.Height = Double.NaN;
+
+                margin.Left = 2;
+                margin.Top = 90;
+                margin.Right = 2;
+                margin.Bottom = 34;
+
+                browserView.Margin = margin;
+
+                browserView.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+                browserView.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
+                ((Border) browserView.Parent).Child = null;
+
+                // add the browser to the window
+                overlayGrid.Children.Add(browserView);
+            }
+            else
+            {
+                _isBrowserExpanded = false;
+                var margin = browserView.Margin;
+
+                margin.Left = 0;
+                margin.Top = 0;
+                margin.Right = 0;
+                margin.Bottom = 0;
+
+                browserView.Margin = margin;
+
+                browserView.Width = 143;
+                browserView.Height = 112;
+                this.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                overlayGrid.Children.Remove(browserView);
+                browserHost.Child = browserView;
+            }
+        }
+
+        private void ToggleBrowserView()
+        {
+            if (!_isBrowserExpanded)
+            {
+                _isBrowserExpanded = true;
+                expandImage.Visibility = Visibility.Hidden;
+                collapseImage.Visibility = Visibility.Visible;
+                var margin = browserView.Margin;
+
+                browserView.ClearValue(FrameworkElement.WidthProperty);
+                browserView.ClearValue(FrameworkElement.HeightProperty);
+
+                browserView.Width = Double.NaN;
+                browserView.Height = Double.NaN;
+
+                margin.Left = 2;
+                margin.Top = 90;
+                margin.Right = 2;
+                margin.Bottom = 34;
+
+                browserView.Margin = margin;
+
+                browserView.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+                browserView.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
+                ((Border) (browserView.Parent)).Child = null;
+
+                // add the browser to the window
+                overlayGrid.Children.Add(browserView);
+            }
+            else
+            {
+                _isBrowserExpanded = false;
+                expandImage.Visibility = Visibility.Visible;
+                collapseImage.Visibility = Visibility.Hidden;
+                var margin = browserView.Margin;
+
+                // just use the margin to position it
+                margin.Left = 0;
+                margin.Top = 0;
+                margin.Right = 0;
+                margin.Bottom = -20;
+
+                browserView.Margin = margin;
+
+                browserView.Width = 142;
+                browserView.Height = 122;
+                this.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                overlayGrid.Children.Remove(browserView);
+                browserHost.Child = browserView;
+            }
+        }
+
+        public void SelectCurrentTrack()
+        {
+            if (_mm.bK)
+            {
+                _mm.S = _trackGrid.__n087c92f677e9e962c96631ee();
+                return;
+            }
+            _mm.S = _trackGrid.__n32b69b2d0631f190de324e96();
+        }
+
+        private void _trackAlbumArt_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            SelectCurrentTrack();
+            GetFollowingTrackInfoName();
+        }
+
+        private void _bSlideViewToggle_Click(object sender, MouseButtonEventArgs e)
+        {
+            ToggleBrowserView();
+        }
+
+        private void _trackAlbumArt_MouseLeftFullScreenDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            ToggleBrowserView();
+        }
+
+        private void _menuItemClickChange(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+        }
+
+        private void clickToPlayFavorite_Click(object sender, MouseButtonEventArgs e)
+        {
+            int index = System.Convert.ToInt16(((Button) sender).Content.ToString());
+            if (String.IsNullOrEmpty(_appConfig.FavoriteTracks[index].Source))
+            {
+                if (_trackGrid.mP != null && _trackGrid.mP.Count > 0)
+                {
+                    _appConfig.FavoriteTracks[index] = _trackGrid.mP[0];
+                    ((Button) sender).Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                    ((Button) sender).ToolTip = _trackGrid.mP[0].Artist + " → " + _trackGrid.mP[0].Title;
+                }
+            }
+            else
+            {
+                _mm.tu(_appConfig.FavoriteTracks[index]);
+            }
+        }
+
+        private void clickToRemoveFavorite_Click(object sender, MouseButtonEventArgs e)
+        {
+            int index = System.Convert.ToInt16(((Button) sender).Content.ToString());
+            _appConfig.FavoriteTracks[index] = new TrackInfo();
+            ((Button) sender).ToolTip = null;
+            ((Button) sender).Template = (ControlTemplate) FindResource(TextResolver.xd("xS^LL}JKKPQ"));
+        }
+
+        private void openWebsite(object sender, MouseButtonEventArgs e)
+        {
+            Process.Start(new ProcessStartInfo("http://player-help.example"));
+            e.Handled = true;
+        }
+    }
+}
