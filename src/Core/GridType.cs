@@ -28,6 +28,10 @@ namespace ObvoTia.Core
         /// <summary>
         /// Popular tracks.
         /// </summary>
-        Popular
+        Popular,
+        /// <summary>
+        /// Tracks that friends sent.
+        /// </summary>
+        Friends
     }
 }

@@ -16,6 +16,7 @@ using System.Windows.Navigation;
 using System.Windows.Threading;
 using WinForms = System.Windows.Forms;
 using ObvoTia.Core;
+using ObvoTia.Core.Entities;
 using ObvoTia.wpf.UI.Controls;
 using ObvoTia.wpf.UI.Core;
 using ObvoTia.wpf.UI.WelnoriaServiceReference;
@@ -100,16 +101,16 @@ namespace ObvoTia.wpf.UI
         {
             if (e.Key == Key.Escape)
             {
-                ShowTrackList(mainNode, ViewKind.Main);
+                ShowTrackList(mainNode, GridType.Main);
             }
         }
 
-        private void ShowTrackList(TreeViewItem item, ViewKind kind)
+        private void ShowTrackList(TreeViewItem item, GridType kind)
         {
             item.Focus();
             string key = item.Tag.ToString();
             _mm.tm(key);
-            if (_mm.bY.jW.Any())
+            if (_mm.bY.Tracks.Any())
             {
                 _trackGrid.HeadersVisibility = DataGridHeadersVisibility.All;
             }
@@ -117,19 +118,19 @@ namespace ObvoTia.wpf.UI
             {
                 _trackGrid.HeadersVisibility = DataGridHeadersVisibility.None;
             }
-            _trackGrid.jW = _mm.bY.jW;
+            _trackGrid.jW = _mm.bY.Tracks;
             _trackGrid.__n68bab0e137441871f11128d6();
-            if (_mm.bY.kt != null)
+            if (_mm.bY.Columns != null)
             {
-                _trackGrid.__n91a57f45706cbbc96646f6d3(_mm.bY.kt);
+                _trackGrid.__n91a57f45706cbbc96646f6d3(_mm.bY.Columns);
             }
-            if (_mm.bY.kq != null)
+            if (_mm.bY.SortDescriptions != null)
             {
-                _trackGrid.__n9ea718adebbc36440dff369f(_mm.bY.kq);
+                _trackGrid.__n9ea718adebbc36440dff369f(_mm.bY.SortDescriptions);
             }
         }
 
-        public TrackDataGrid CreatePlaylistGrid(ViewKind kind, string color, string name)
+        public TrackDataGrid CreatePlaylistGrid(GridType kind, string color, string name)
         {
             _trackGrid = new TrackDataGrid(kind);
             _trackGrid.Background = new BrushConverter().ConvertFromString(color) as Brush;
@@ -182,54 +183,54 @@ namespace ObvoTia.wpf.UI
             string stringColorForMusicGrid = "";
             string playListNameForCurrentPlaying = "";
             var groupTrackItem = new TreeViewItem();
-            foreach (ViewKind enumValues in Enum.GetValues(typeof(ViewKind)))
+            foreach (GridType enumValues in Enum.GetValues(typeof(GridType)))
             {
                 switch (enumValues)
                 {
-                    case ViewKind.Playlist:
+                    case GridType.CustomPlayList:
                         break;
-                    case ViewKind.Friends:
+                    case GridType.Friends:
                         break;
                     default:
                         switch (enumValues)
                         {
-                            case ViewKind.History:
+                            case GridType.History:
                                 stringColorForMusicGrid = "#111111";
                                 playListNameForCurrentPlaying = "History";
 
                                 groupTrackItem = historyNode;
                                 break;
-                            case ViewKind.Main:
+                            case GridType.Main:
                                 stringColorForMusicGrid = "#ffffffff";
                                 playListNameForCurrentPlaying = TextResolver.xd("\u001C\u0008Y\r\n\r\r");
 
                                 groupTrackItem = mainNode;
                                 break;
-                            case ViewKind.Search:
+                            case GridType.Search:
                                 stringColorForMusicGrid = "#EE8F8F";
                                 playListNameForCurrentPlaying = "Search";
 
                                 groupTrackItem = searchNode;
                                 break;
-                            case ViewKind.Favorites:
+                            case GridType.Favorites:
                                 stringColorForMusicGrid = "#00FF00";
                                 playListNameForCurrentPlaying = TextResolver.xd("\u001C\r\u000E\n]\u000B\u000B");
 
                                 groupTrackItem = favoritesNode;
                                 break;
-                            case ViewKind.Popular:
+                            case GridType.Popular:
                                 stringColorForMusicGrid = "#FF0000";
                                 playListNameForCurrentPlaying = "Popular";
 
                                 groupTrackItem = popularNode;
                                 break;
                         }
-                        groupTrackItem.Tag = _mm.tl(enumValues, "", enumValues.ToString(), stringColorForMusicGrid, playListNameForCurrentPlaying).jT;
+                        groupTrackItem.Tag = _mm.tl(enumValues, "", enumValues.ToString(), stringColorForMusicGrid, playListNameForCurrentPlaying).Name;
                         break;
                 }
             }
 
-            dataGridForMusic = CreatePlaylistGrid(ViewKind.Main, "#FF000000", TextResolver.xd("\u001C\u0008Y\r\n\r\r"));
+            dataGridForMusic = CreatePlaylistGrid(GridType.Main, "#FF000000", TextResolver.xd("\u001C\u0008Y\r\n\r\r"));
             Grid.SetColumn(dataGridForMusic, 1);
             Grid.SetRow(dataGridForMusic, 1);
             titleBarGrid.Children.Add(dataGridForMusic);
@@ -238,7 +239,7 @@ namespace ObvoTia.wpf.UI
 
         public void OnMainNodeClick(object sender, RoutedEventArgs e)
         {
-            if (_mm.bY.jS != ViewKind.Main)
+            if (_mm.bY.Type != GridType.Main)
             {
                 _mm.tx(mainNode.Tag.ToString(), _trackGrid.mP);
             }
@@ -246,7 +247,7 @@ namespace ObvoTia.wpf.UI
 
         public void OnFavoritesMenuClick(object sender, RoutedEventArgs e)
         {
-            if (_mm.bY.jS != ViewKind.Favorites)
+            if (_mm.bY.Type != GridType.Favorites)
             {
                 _mm.tx(favoritesNode.Tag.ToString(), _trackGrid.mP);
             }
@@ -420,7 +421,7 @@ namespace ObvoTia.wpf.UI
 
             if (trackInfo.CurrentSecond == 30 && _mm.T.Source != _lastPlayedTrackSource)
             {
-                _musicServiceClient.km(_userSession, _mm.T, !(_mm.bY.jS == ViewKind.Popular));
+                _musicServiceClient.km(_userSession, _mm.T, !(_mm.bY.Type == GridType.Popular));
                 _lastPlayedTrackSource = _mm.T.Source;
             }
 
@@ -534,12 +535,12 @@ namespace ObvoTia.wpf.UI
 
         private void _tvItemAllMusic_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            ShowTrackList((TreeViewItem) sender, ViewKind.Playlist);
+            ShowTrackList((TreeViewItem) sender, GridType.CustomPlayList);
         }
 
         private void _tvItemPartners_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            ShowTrackList((TreeViewItem) sender, ViewKind.Friends);
+            ShowTrackList((TreeViewItem) sender, GridType.Friends);
         }
 
         private void _tvtvHits_MouseLeftButtonUp2(object aSender, MouseButtonEventArgs e)
@@ -806,7 +807,7 @@ namespace ObvoTia.wpf.UI
         {
             _mm.ug(_appFolder);
 
-            foreach (PlaylistEntry playlist in _mm.bO)
+            foreach (CustomPlayList playlist in _mm.bO)
             {
                 PushTvStack(playlist);
             }
@@ -870,11 +871,11 @@ namespace ObvoTia.wpf.UI
                 {
                     throw;
                 }
-                ShowTrackList(mainNode, ViewKind.Main);
+                ShowTrackList(mainNode, GridType.Main);
             }
             else
             {
-                ShowTrackList(popularNode, ViewKind.Popular);
+                ShowTrackList(popularNode, GridType.Popular);
             }
         }
 
@@ -1009,7 +1010,7 @@ namespace ObvoTia.wpf.UI
             e.Handled = false;
             if (e.Key == Key.Return)
             {
-                ShowTrackList(searchNode, ViewKind.Search);
+                ShowTrackList(searchNode, GridType.Search);
                 _trackGrid.__n5efa1326157c408114ec2874();
 
                 _mm.ub(searchTextBox.Text);
@@ -1017,7 +1018,7 @@ namespace ObvoTia.wpf.UI
             }
             else if (e.Key == Key.Escape)
             {
-                ShowTrackList(mainNode, ViewKind.Main);
+                ShowTrackList(mainNode, GridType.Main);
                 searchTextBox.Text = "";
             }
         }
@@ -1071,7 +1072,7 @@ namespace ObvoTia.wpf.UI
                 isFound = false;
             }
 
-            PlaylistEntry playlist = _mm.tl(ViewKind.Playlist, "", index.ToString(), "", "");
+            CustomPlayList playlist = _mm.tl(GridType.CustomPlayList, "", index.ToString(), "", "");
             PushTvStack(playlist);
         }
 
@@ -1152,10 +1153,10 @@ namespace ObvoTia.wpf.UI
             return contextMenu;
         }
 
-        private void PushTvStack(PlaylistEntry playTrackingList)
+        private void PushTvStack(CustomPlayList playTrackingList)
         {
             var item = new TreeViewItem();
-            item.Tag = playTrackingList.jT;
+            item.Tag = playTrackingList.Name;
 
             var stack = new StackPanel();
             stack.Orientation = Orientation.Horizontal;
@@ -1187,7 +1188,7 @@ namespace ObvoTia.wpf.UI
             item.PreviewMouseRightButtonUp += PlaylistItem_PreviewMouseRightButtonUp;
             item.PreviewKeyDown += PlaylistItem_PreviewKeyDown;
             item.Foreground = Brushes.White;
-            item.Tag = playTrackingList.jT;
+            item.Tag = playTrackingList.Name;
             playlistsNode.Items.Add(item);
             playlistsNode.IsExpanded = true;
         }
@@ -1196,7 +1197,7 @@ namespace ObvoTia.wpf.UI
         {
             if (!_mm.pr.Where(p => p.Name == friendsId).Any())
             {
-                _mm.tl(ViewKind.Friends, friendsId, friendsId, "", "");
+                _mm.tl(GridType.Friends, friendsId, friendsId, "", "");
             }
 
             var item = new TreeViewItem();

@@ -1,0 +1,11 @@
+using System.Collections.ObjectModel;
+
+namespace ___codefort
+{
+    /// <summary>
+    /// Track collection of a play list; the grid follows its changes.
+    /// </summary>
+    public class ab<T> : ObservableCollection<T>
+    {
+    }
+}
