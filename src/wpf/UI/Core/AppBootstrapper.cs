@@ -1,0 +1,16 @@
+using System;
+using System.IO;
+
+namespace ObvoTia.wpf.UI.Core
+{
+    public static class AppBootstrapper
+    {
+        /// <summary>
+        /// Creates the Playlists folder beside the program when missing.
+        /// </summary>
+        public static void dk()
+        {
+            Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + TextResolver.xd("oS^FSVLKLc"));
+        }
+    }
+}

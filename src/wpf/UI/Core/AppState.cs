@@ -1,0 +1,20 @@
+namespace ObvoTia.wpf.UI.Core
+{
+    public class AppState
+    {
+        /// <summary>
+        /// Connected to the network.
+        /// </summary>
+        public bool cI { get; set; }
+    }
+
+    public enum PlayerState
+    {
+        HaveNotPlayed,
+        IsStopped,
+        IsBuffering,
+        IsPlaying,
+        IsPaused,
+        IsEnded
+    }
+}
