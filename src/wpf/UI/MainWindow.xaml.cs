@@ -1424,6 +1424,24 @@ namespace ObvoTia.wpf.UI
             }
         }
 
+        /// <summary>
+        ///   Adds or greys each friend and puts the tracks a friend sent into that friend's list.
+        /// </summary>
+        /// <param name="lines"> friendEmail, displayName and status joined by tabs; a sent track adds its source, artist, title and type. </param>
+        private void PartnerMatchNameMenuItemsCallback(IList<string> lines)
+        {
+            foreach (string line in lines)
+            {
+                string[] fields = line.Split('\t');
+                AddToTvStack(fields[1], fields[0], Convert.ToInt32(fields[2]));
+                if (fields.Length > 6)
+                {
+                    _mm.tx(fields[0], new[] {new TrackInfo {Source = fields[3], Artist = fields[4], Title = fields[5], Type = Convert.ToInt32(fields[6])}});
+                }
+            }
+            SortTvStack();
+        }
+
         private void _control_SendFriendTagID_HasMouseCapture(object sender, MouseButtonEventArgs e)
         {
             e.Handled = true;

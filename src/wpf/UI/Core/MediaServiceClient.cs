@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Threading;
+using System.Threading.Tasks;
+using ObvoTia.Core;
+using ObvoTia.wpf.UI.WelnoriaServiceReference;
+
+namespace ObvoTia.wpf.UI.Core
+{
+    /// <summary>
+    /// Calls the Welnoria service in the background; its events come back on the synchronization context of the
+    /// thread that made the client.
+    /// </summary>
+    public class MediaServiceClient
+    {
+        private readonly AppState _appState;
+        private readonly SynchronizationContext _context;
+        private readonly WelnoriaServiceClient _service = new WelnoriaServiceClient();
+
+        /// <summary>
+        /// A sign-in or sign-out ended: the session, or null when it failed or signed out.
+        /// </summary>
+        public event Action<UserSession> xv;
+        /// <summary>
+        /// The friend lines, or null when the call failed.
+        /// </summary>
+        public event Action<IList<string>> xw;
+        /// <summary>
+        /// True while a sign-in or sign-out runs.
+        /// </summary>
+        public bool eu;
+        /// <summary>
+        /// True while the friend lines are fetched.
+        /// </summary>
+        public bool ex;
+
+        public MediaServiceClient(AppState appState)
+        {
+            _appState = appState;
+            _context = SynchronizationContext.Current ?? new SynchronizationContext();
+        }
+
+        /// <summary>
+        /// Sets whether the network is available.
+        /// </summary>
+        public void kz()
+        {
+            _appState.cI = NetworkInterface.GetIsNetworkAvailable();
+        }
+
+        public void SignIn(string email, string password)
+        {
+            eu = true;
+            Run(() => _service.SignIn(email, password), session =>
+            {
+                eu = false;
+                if (xv != null)
+                {
+                    xv(session);
+                }
+            });
+        }
+
+        public void SignOut(UserSession session)
+        {
+            eu = true;
+            Run(() =>
+            {
+                _service.SignOut(session);
+                return (UserSession) null;
+            }, nobody =>
+            {
+                eu = false;
+                if (xv != null)
+                {
+                    xv(nobody);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Fetches the friend lines.
+        /// </summary>
+        public void ky(UserSession session)
+        {
+            ex = true;
+            Run(() => _service.GetFriendLines(session), lines =>
+            {
+                ex = false;
+                if (xw != null)
+                {
+                    xw(lines);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Reports a track listened to for 30 seconds; without a session nothing.
+        /// </summary>
+        public void km(UserSession session, TrackInfo track, bool counted)
+        {
+            if (session != null)
+            {
+                Task.Run(() => _service.ReportListen(session, Fields(track), counted));
+            }
+        }
+
+        public void AddFriend(UserSession session, string email)
+        {
+            Task.Run(() => _service.AddFriend(session, email));
+        }
+
+        public void SendTracks(UserSession session, string friendId, IList<TrackInfo> tracks)
+        {
+            List<string> fields = tracks.Select(Fields).ToList();
+            Task.Run(() => _service.SendTracks(session, friendId, fields));
+        }
+
+        /// <summary>
+        /// Source, artist, title and type joined by tabs.
+        /// </summary>
+        private static string Fields(TrackInfo track)
+        {
+            return track.Source + "\t" + track.Artist + "\t" + track.Title + "\t" + track.Type;
+        }
+
+        /// <summary>
+        /// Runs the call in the background and hands its result, or the default when it failed, to done on the
+        /// client's context.
+        /// </summary>
+        private void Run<T>(Func<T> call, Action<T> done)
+        {
+            Task.Run(() =>
+            {
+                T result;
+                try
+                {
+                    result = call();
+                }
+                catch (Exception)
+                {
+                    result = default(T);
+                }
+                _context.Post(state => done(result), null);
+            });
+        }
+    }
+}
