@@ -311,7 +311,7 @@ namespace ObvoTia.wpf.UI
             mPlay.Items.Add(mMain);
             var mFavorites = new MenuItem
                                  {
-                                     Header = ""
+                                     Header = TextResolver.xd("~[[\u001FKP\u001Fy^IPMVKZL")
                                  };
             mFavorites.Click += OnFavoritesMenuClick;
             mPlay.Items.Add(mFavorites);
@@ -347,7 +347,7 @@ namespace ObvoTia.wpf.UI
 
             var mSendToFriend = new MenuItem
                                     {
-                                        Header = ""
+                                        Header = TextResolver.xd("lZQ[\u001FKP\u001FyMVZQ[")
                                     };
             mSendToFriend.Click += OnFriendMenuClick;
             contextMenu.Items.Add(mSendToFriend);
@@ -729,19 +729,20 @@ namespace ObvoTia.wpf.UI
                 {
                     return;
                 }
+                var regex = new Regex("[\\\\/:*?\"<>|]");
+                newName = regex.Replace(newName, "");
                 foreach (TreeViewItem item in playlistsNode.Items)
                 {
-                    if (item.Name.ToString().ToLower() == newName.ToLower())
+                    if (((StackPanel) item.Header).Tag.ToString().ToLower() == newName.ToLower())
                     {
                         return;
                     }
                 }
-                var regex = new Regex("");
-                newName = regex.Replace(newName, "");
                 if (oldName != newName && !String.IsNullOrEmpty(newName))
                 {
-                    ((TextBlock) (stack.Children[0])).Text = ((TextBox) (stack.Children[1])).Text;
-                    stack.Tag = ((TextBox) (stack.Children[1])).Text;
+                    ((TextBlock) (stack.Children[0])).Text = newName;
+                    stack.Tag = newName;
+                    aSender.Tag = newName;
                     _mm.ue(_appFolder, oldName, newName);
                     playlistsNode.Items.Refresh();
                 }
@@ -1386,7 +1387,7 @@ namespace ObvoTia.wpf.UI
             }
             else
             {
-                userNameLabel.Content = "";
+                userNameLabel.Content = TextResolver.xd("sPXVQ");
                 if (loginPopup.IsOpen)
                 {
                     loginMessageLabel.Foreground = Brushes.Orange;
