@@ -821,7 +821,10 @@ namespace ObvoTia.wpf.UI
                     _bShuffle_On_MouseDown(null, null);
                 }
                 if (_appConfig.UserLogin != null)
+                {
                     emailTextBox.Text = _appConfig.UserLogin.Email;
+                    passwordBox.Password = _appConfig.UserLogin.Password;
+                }
                 if (_appConfig.MusicManagerRepeatMode)
                 {
                     _mm.bL = true;
