@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Shapes;
@@ -49,7 +50,7 @@ namespace ObvoTia.wpf.UI.Core
                 }
                 double x = e.GetPosition(_window).X;
                 double width = isLeft ? _window.ActualWidth - x : x;
-                if (width < _window.MinWidth || width < 2*rectangle.ActualWidth)
+                if (width < Math.Max(_window.MinWidth, SystemParameters.MinimumWindowWidth))
                 {
                     return;
                 }

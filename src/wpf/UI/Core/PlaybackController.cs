@@ -18,7 +18,7 @@ namespace ObvoTia.wpf.UI.Core
     public class PlaybackController
     {
         private static readonly string[] AudioExtensions = { ".mp3", ".wma", ".wav", ".m4a", ".aac", ".flac" };
-        private static readonly string[] VideoExtensions = { ".mp4", ".m4v", ".wmv", ".avi", ".mov" };
+        private static readonly string[] VideoExtensions = { ".mp4", ".m4v", ".wmv", ".avi" };
         private const string PlaylistExtension = ".xml";
 
         /// <summary>
