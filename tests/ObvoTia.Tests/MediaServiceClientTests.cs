@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using ObvoTia.Core;
 using ObvoTia.wpf.UI.Core;
@@ -22,71 +21,84 @@ namespace ObvoTia.Tests
             return name + Guid.NewGuid().ToString("N") + "@example.org";
         }
 
-        private static UserSession SignIn(MediaServiceClient client, string email, string password)
+        /// <summary>
+        /// Awaits the event, not blocking a thread: the client hands its events to the test's context.
+        /// </summary>
+        private static async Task<T> Await<T>(TaskCompletionSource<T> done)
         {
-            var done = new TaskCompletionSource<UserSession>();
+            Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(Wait)));
+            return done.Task.Result;
+        }
+
+        private static async Task<UserSession> SignIn(MediaServiceClient client, string email, string password)
+        {
+            var done = new TaskCompletionSource<UserSession>(TaskCreationOptions.RunContinuationsAsynchronously);
             Action<UserSession> handler = session => done.TrySetResult(session);
             client.xv += handler;
             client.SignIn(email, password);
-            Assert.True(done.Task.Wait(Wait));
+            UserSession result = await Await(done);
             client.xv -= handler;
             Assert.False(client.eu);
-            return done.Task.Result;
+            return result;
         }
 
-        private static IList<string> FetchFriendLines(MediaServiceClient client, UserSession session)
+        private static async Task<IList<string>> FetchFriendLines(MediaServiceClient client, UserSession session)
         {
-            var done = new TaskCompletionSource<IList<string>>();
+            var done = new TaskCompletionSource<IList<string>>(TaskCreationOptions.RunContinuationsAsynchronously);
             Action<IList<string>> handler = lines => done.TrySetResult(lines);
             client.xw += handler;
             client.ky(session);
-            Assert.True(done.Task.Wait(Wait));
+            IList<string> result = await Await(done);
             client.xw -= handler;
             Assert.False(client.ex);
-            return done.Task.Result;
+            return result;
         }
 
         [Fact]
-        public void SignInSignsUpANewEmailAndChecksTheSameEmailsPassword()
+        public async Task SignInSignsUpANewEmailAndChecksTheSameEmailsPassword()
         {
             var client = new MediaServiceClient(new AppState());
             string email = NewEmail("ann");
 
-            UserSession session = SignIn(client, email, "secret");
+            UserSession session = await SignIn(client, email, "secret");
 
             Assert.Equal(email.Split('@')[0], session.DisplayName);
-            Assert.NotNull(SignIn(client, email, "secret"));
-            Assert.Null(SignIn(client, email, "other"));
-            Assert.Null(SignIn(client, NewEmail("bo"), ""));
-            Assert.Null(SignIn(client, "", "secret"));
+            Assert.NotNull(await SignIn(client, email, "secret"));
+            Assert.Null(await SignIn(client, email, "other"));
+            Assert.Null(await SignIn(client, NewEmail("bo"), ""));
+            Assert.Null(await SignIn(client, "", "secret"));
         }
 
         [Fact]
-        public void TracksSentToAFriendComeWithTheFriendsNextFetchOnce()
+        public async Task TracksSentToAFriendComeWithTheFriendsNextFetchOnce()
         {
             var client = new MediaServiceClient(new AppState());
             string annEmail = NewEmail("ann");
             string boEmail = NewEmail("bo");
-            UserSession ann = SignIn(client, annEmail, "a");
-            UserSession bo = SignIn(client, boEmail, "b");
+            UserSession ann = await SignIn(client, annEmail, "a");
+            UserSession bo = await SignIn(client, boEmail, "b");
+            DateTime deadline = DateTime.UtcNow + Wait;
 
             client.AddFriend(ann, boEmail);
             string annLine = annEmail + "\t" + annEmail.Split('@')[0] + "\t0";
-            Assert.True(SpinWait.SpinUntil(() => FetchFriendLines(client, bo).Contains(annLine), Wait));
+            while (!(await FetchFriendLines(client, bo)).Contains(annLine))
+            {
+                Assert.True(DateTime.UtcNow < deadline);
+            }
             client.SendTracks(ann, boEmail, new List<TrackInfo>
                                                 {
                                                     new TrackInfo {Source = "http://v.example/1", Artist = "Cy", Title = "One", Type = 1},
                                                     new TrackInfo {Source = "/music/two.mp3", Artist = "Di", Title = "Two"}
                                                 });
             var fetched = new List<string>();
-            Assert.True(SpinWait.SpinUntil(() =>
+            while (fetched.Count < 2)
             {
-                fetched.AddRange(FetchFriendLines(client, bo).Where(l => l != annLine));
-                return fetched.Count >= 2;
-            }, Wait));
+                Assert.True(DateTime.UtcNow < deadline);
+                fetched.AddRange((await FetchFriendLines(client, bo)).Where(l => l != annLine));
+            }
 
             Assert.Equal(new[] {annLine + "\thttp://v.example/1\tCy\tOne\t1", annLine + "\t/music/two.mp3\tDi\tTwo\t0"}, fetched);
-            Assert.Equal(new[] {annLine}, FetchFriendLines(client, bo));
+            Assert.Equal(new[] {annLine}, await FetchFriendLines(client, bo));
         }
     }
 }
