@@ -53,14 +53,7 @@ namespace ObvoTia.wpf.UI.Core
         public void SignIn(string email, string password)
         {
             eu = true;
-            Run(() => _service.SignIn(email, password), session =>
-            {
-                eu = false;
-                if (xv != null)
-                {
-                    xv(session);
-                }
-            });
+            Run(() => _service.SignIn(email, password), SignInEnded);
         }
 
         public void SignOut(UserSession session)
@@ -70,14 +63,16 @@ namespace ObvoTia.wpf.UI.Core
             {
                 _service.SignOut(session);
                 return (UserSession) null;
-            }, nobody =>
+            }, SignInEnded);
+        }
+
+        private void SignInEnded(UserSession session)
+        {
+            eu = false;
+            if (xv != null)
             {
-                eu = false;
-                if (xv != null)
-                {
-                    xv(nobody);
-                }
-            });
+                xv(session);
+            }
         }
 
         /// <summary>
