@@ -94,7 +94,7 @@ namespace ObvoTia.wpf.UI
             {
                 SelectCurrentTrack();
             }
-            _mm.tu(_trackGrid.mP[0]);
+            _mm.tu(_trackGrid.mP.FirstOrDefault());
         }
 
         private void _searchTrackbox_KeyUp(object sender, KeyEventArgs e)

@@ -69,6 +69,8 @@ namespace ObvoTia.wpf.UI.Controls
         private void SliderSeconds_MouseDown(object sender, MouseButtonEventArgs e)
         {
             m_mouseDown = true;
+            e.Handled = true;
+            progressBar.CaptureMouse();
             var point = e.GetPosition(progressBar);
             progressBar.Value = SecondsFromMouse(point.X);
         }
@@ -80,6 +82,7 @@ namespace ObvoTia.wpf.UI.Controls
                 ValueChanged(Seconds);
             }
             m_mouseDown = false;
+            progressBar.ReleaseMouseCapture();
         }
 
         private void SliderSeconds_MouseMove(object sender, MouseEventArgs e)

@@ -77,6 +77,7 @@ namespace ObvoTia.wpf.UI.Controls
         private void SliderSeconds_MouseDown(object sender, MouseButtonEventArgs e)
         {
             m_mouseDown = true;
+            progressBar.CaptureMouse();
             var point = e.GetPosition(progressBar);
             progressBar.Value = SecondsFromMouse(point.Y);
         }
@@ -88,6 +89,7 @@ namespace ObvoTia.wpf.UI.Controls
                 ValueChanged(Seconds);
             }
             m_mouseDown = false;
+            progressBar.ReleaseMouseCapture();
         }
 
         private void SliderSeconds_MouseMove(object sender, MouseEventArgs e)
