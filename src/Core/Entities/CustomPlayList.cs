@@ -1,6 +1,6 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Windows.Controls;
-using ___codefort;
 
 namespace ObvoTia.Core.Entities
 {
@@ -24,11 +24,11 @@ namespace ObvoTia.Core.Entities
             get { return columnSettings; }
             set { columnSettings = value; }
         }
-        private ab<TrackInfo> tracks;
+        private ObservableCollection<TrackInfo> tracks;
         /// <summary>
         /// Tracks of the custom grid.
         /// </summary>
-        public ab<TrackInfo> Tracks
+        public ObservableCollection<TrackInfo> Tracks
         {
             get { return tracks; }
             set { tracks = value; }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Controls;
@@ -8,7 +9,6 @@ using NAudio.Dsp;
 using NAudio.Wave;
 using ObvoTia.Core;
 using ObvoTia.Core.Entities;
-using ___codefort;
 
 namespace ObvoTia.wpf.UI.Core
 {
@@ -123,7 +123,7 @@ namespace ObvoTia.wpf.UI.Core
 
         public CustomPlayList tl(GridType type, string friendId, string name, string colour, string caption)
         {
-            var playList = new CustomPlayList {Name = name, Type = type, Tracks = new ab<TrackInfo>()};
+            var playList = new CustomPlayList {Name = name, Type = type, Tracks = new ObservableCollection<TrackInfo>()};
             pr.Add(playList);
             return playList;
         }
@@ -138,7 +138,7 @@ namespace ObvoTia.wpf.UI.Core
         /// </summary>
         public void tx(string name, IEnumerable<TrackInfo> tracks)
         {
-            ab<TrackInfo> listTracks = Find(name).Tracks;
+            ObservableCollection<TrackInfo> listTracks = Find(name).Tracks;
             foreach (TrackInfo track in tracks)
             {
                 if (!listTracks.Any(t => t.Source == track.Source))
@@ -231,7 +231,7 @@ namespace ObvoTia.wpf.UI.Core
                 {
                     tl(GridType.CustomPlayList, "", name, "", "");
                 }
-                tx(name, ConfigStorage.il<ab<TrackInfo>>(path));
+                tx(name, ConfigStorage.il<ObservableCollection<TrackInfo>>(path));
             }
         }
 
@@ -338,13 +338,13 @@ namespace ObvoTia.wpf.UI.Core
         /// </summary>
         private void AddToHistory(TrackInfo track)
         {
-            ab<TrackInfo> history = ListOf(GridType.History).Tracks;
+            ObservableCollection<TrackInfo> history = ListOf(GridType.History).Tracks;
             TrackInfo entry = history.FirstOrDefault(t => t.Source == track.Source) ?? track;
             history.Remove(entry);
             entry.PlayCount++;
             history.Insert(0, entry);
 
-            ab<TrackInfo> popular = ListOf(GridType.Popular).Tracks;
+            ObservableCollection<TrackInfo> popular = ListOf(GridType.Popular).Tracks;
             popular.Clear();
             foreach (TrackInfo t in history.OrderByDescending(t => t.PlayCount))
             {
