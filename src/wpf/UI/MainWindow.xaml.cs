@@ -94,7 +94,7 @@ namespace ObvoTia.wpf.UI
             {
                 SelectCurrentTrack();
             }
-            _mm.tu(_trackGrid.mP.FirstOrDefault());
+            _mm.tu(_trackGrid.SelectedTracks.FirstOrDefault());
         }
 
         private void _searchTrackbox_KeyUp(object sender, KeyEventArgs e)
@@ -118,15 +118,15 @@ namespace ObvoTia.wpf.UI
             {
                 _trackGrid.HeadersVisibility = DataGridHeadersVisibility.None;
             }
-            _trackGrid.jW = _mm.bY.Tracks;
-            _trackGrid.__n68bab0e137441871f11128d6();
+            _trackGrid.Tracks = _mm.bY.Tracks;
+            _trackGrid.ShowTracks();
             if (_mm.bY.Columns != null)
             {
-                _trackGrid.__n91a57f45706cbbc96646f6d3(_mm.bY.Columns);
+                _trackGrid.SetColumns(_mm.bY.Columns);
             }
             if (_mm.bY.SortDescriptions != null)
             {
-                _trackGrid.__n9ea718adebbc36440dff369f(_mm.bY.SortDescriptions);
+                _trackGrid.SetSortDescriptions(_mm.bY.SortDescriptions);
             }
         }
 
@@ -234,14 +234,14 @@ namespace ObvoTia.wpf.UI
             Grid.SetColumn(dataGridForMusic, 1);
             Grid.SetRow(dataGridForMusic, 1);
             titleBarGrid.Children.Add(dataGridForMusic);
-            _trackGrid.__n68bab0e137441871f11128d6();
+            _trackGrid.ShowTracks();
         }
 
         public void OnMainNodeClick(object sender, RoutedEventArgs e)
         {
             if (_mm.bY.Type != GridType.Main)
             {
-                _mm.tx(mainNode.Tag.ToString(), _trackGrid.mP);
+                _mm.tx(mainNode.Tag.ToString(), _trackGrid.SelectedTracks);
             }
         }
 
@@ -249,27 +249,27 @@ namespace ObvoTia.wpf.UI
         {
             if (_mm.bY.Type != GridType.Favorites)
             {
-                _mm.tx(favoritesNode.Tag.ToString(), _trackGrid.mP);
+                _mm.tx(favoritesNode.Tag.ToString(), _trackGrid.SelectedTracks);
             }
         }
 
         public void OnPlaylistSubmenuClick(object sender, RoutedEventArgs e)
         {
             var menuItem = (MenuItem) sender;
-            _mm.tx(menuItem.Tag.ToString(), _trackGrid.mP);
+            _mm.tx(menuItem.Tag.ToString(), _trackGrid.SelectedTracks);
         }
 
         public void OnPlaylistSubmenuItemClick(object sender, RoutedEventArgs e)
         {
             var menuItem = (MenuItem) sender;
-            _mm.tx(menuItem.Tag.ToString(), _trackGrid.mP);
+            _mm.tx(menuItem.Tag.ToString(), _trackGrid.SelectedTracks);
         }
 
         public void OnOpenFolderClick(object sender, RoutedEventArgs e)
         {
-            if (_trackGrid.mP != null && _trackGrid.mP.Count > 0)
+            if (_trackGrid.SelectedTracks != null && _trackGrid.SelectedTracks.Count > 0)
             {
-                Process.Start("explorer.exe", "\"" + Path.GetDirectoryName(_trackGrid.mP[0].Source) + "\"");
+                Process.Start("explorer.exe", "\"" + Path.GetDirectoryName(_trackGrid.SelectedTracks[0].Source) + "\"");
             }
         }
 
@@ -281,9 +281,9 @@ namespace ObvoTia.wpf.UI
                 return;
             }
             var menuHeaderItem = (MenuItem) e.Source;
-            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _trackGrid.mP != null && _trackGrid.mP.Any())
+            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _trackGrid.SelectedTracks != null && _trackGrid.SelectedTracks.Any())
             {
-                var control = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), _trackGrid.mP, _musicServiceClient);
+                var control = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), _trackGrid.SelectedTracks, _musicServiceClient);
                 control.dA = true;
                 overlayGrid.Children.Add(control);
             }
@@ -574,7 +574,7 @@ namespace ObvoTia.wpf.UI
                 {
                     mSendCurrent.IsEnabled = false;
                 }
-                if (_trackGrid.mP == null || !_trackGrid.mP.Any())
+                if (_trackGrid.SelectedTracks == null || !_trackGrid.SelectedTracks.Any())
                 {
                     mSendSelected.IsEnabled = false;
                 }
@@ -678,9 +678,9 @@ namespace ObvoTia.wpf.UI
         private void _tvHitsHeader_MouseLeftButtonUp_GrabPartnerTracksToReceivedGroup(object aSender, RoutedEventArgs e)
         {
             var menuHeaderItem = (TreeViewItem) navigationTree.SelectedItem;
-            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _trackGrid.mP != null && _trackGrid.mP.Any())
+            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _trackGrid.SelectedTracks != null && _trackGrid.SelectedTracks.Any())
             {
-                var contro2 = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), _trackGrid.mP, _musicServiceClient);
+                var contro2 = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), _trackGrid.SelectedTracks, _musicServiceClient);
                 contro2.dA = true;
                 overlayGrid.Children.Add(contro2);
             }
@@ -766,8 +766,8 @@ namespace ObvoTia.wpf.UI
 
         private void mNext_Click(object sender, MouseButtonEventArgs e)
         {
-            TrackInfo track = _trackGrid.__nfc2845d2a23b825b39669993();
-            _trackGrid.__nd6a227d6c24cfa8f05313a6a(track);
+            TrackInfo track = _trackGrid.GetNextTrackOrFirst();
+            _trackGrid.SelectTrack(track);
             SelectCurrentTrack();
             _mm.tu(track);
         }
@@ -787,7 +787,7 @@ namespace ObvoTia.wpf.UI
         private void mPrevious_Click(object sender, MouseButtonEventArgs e)
         {
             TrackInfo track = _mm.S;
-            _trackGrid.__nd6a227d6c24cfa8f05313a6a(track);
+            _trackGrid.SelectTrack(track);
             SelectCurrentTrack();
             _mm.tu(track);
         }
@@ -957,12 +957,12 @@ namespace ObvoTia.wpf.UI
             e.Handled = false;
             if (e.Key == Key.Escape || String.IsNullOrEmpty(filterTextBox.Text))
             {
-                _trackGrid.__nd0dca61395d2bf7d89bfa8fb();
+                _trackGrid.ClearFilter();
                 filterTextBox.Text = "";
             }
             else
             {
-                _trackGrid.__n20cbd415d01aecf294136ba5(filterTextBox.Text);
+                _trackGrid.FilterTracks(filterTextBox.Text);
             }
             if (e.Key == Key.Return)
             {
@@ -1015,7 +1015,7 @@ namespace ObvoTia.wpf.UI
             if (e.Key == Key.Return)
             {
                 ShowTrackList(searchNode, GridType.Search);
-                _trackGrid.__n5efa1326157c408114ec2874();
+                _trackGrid.ClearTracks();
 
                 _mm.ub(searchTextBox.Text);
                 e.Handled = true;
@@ -1555,10 +1555,10 @@ namespace ObvoTia.wpf.UI
         {
             if (_mm.bK)
             {
-                _mm.S = _trackGrid.__n087c92f677e9e962c96631ee();
+                _mm.S = _trackGrid.GetRandomTrack();
                 return;
             }
-            _mm.S = _trackGrid.__n32b69b2d0631f190de324e96();
+            _mm.S = _trackGrid.GetNextTrack();
         }
 
         private void _trackAlbumArt_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -1586,11 +1586,11 @@ namespace ObvoTia.wpf.UI
             int index = System.Convert.ToInt16(((Button) sender).Content.ToString());
             if (String.IsNullOrEmpty(_appConfig.FavoriteTracks[index].Source))
             {
-                if (_trackGrid.mP != null && _trackGrid.mP.Count > 0)
+                if (_trackGrid.SelectedTracks != null && _trackGrid.SelectedTracks.Count > 0)
                 {
-                    _appConfig.FavoriteTracks[index] = _trackGrid.mP[0];
+                    _appConfig.FavoriteTracks[index] = _trackGrid.SelectedTracks[0];
                     ((Button) sender).Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
-                    ((Button) sender).ToolTip = _trackGrid.mP[0].Artist + " → " + _trackGrid.mP[0].Title;
+                    ((Button) sender).ToolTip = _trackGrid.SelectedTracks[0].Artist + " → " + _trackGrid.SelectedTracks[0].Title;
                 }
             }
             else

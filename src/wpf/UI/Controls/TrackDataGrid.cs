@@ -20,7 +20,7 @@ namespace ObvoTia.wpf.UI.Controls
         /// <summary>
         /// The tracks shown.
         /// </summary>
-        public IList<TrackInfo> jW;
+        public IList<TrackInfo> Tracks;
 
         public TrackDataGrid(GridType kind)
         {
@@ -38,23 +38,23 @@ namespace ObvoTia.wpf.UI.Controls
         /// <summary>
         /// The selected tracks.
         /// </summary>
-        public IList<TrackInfo> mP
+        public IList<TrackInfo> SelectedTracks
         {
             get { return SelectedItems.Cast<TrackInfo>().ToList(); }
         }
 
         /// <summary>
-        /// Shows jW.
+        /// Shows Tracks.
         /// </summary>
-        public void __n68bab0e137441871f11128d6()
+        public void ShowTracks()
         {
-            ItemsSource = jW;
+            ItemsSource = Tracks;
         }
 
         /// <summary>
         /// Uses the columns.
         /// </summary>
-        public void __n91a57f45706cbbc96646f6d3(List<DataGridColumn> columns)
+        public void SetColumns(List<DataGridColumn> columns)
         {
             Columns.Clear();
             foreach (DataGridColumn column in columns)
@@ -66,7 +66,7 @@ namespace ObvoTia.wpf.UI.Controls
         /// <summary>
         /// Sorts by the sort descriptions.
         /// </summary>
-        public void __n9ea718adebbc36440dff369f(List<SortDescription> sorts)
+        public void SetSortDescriptions(List<SortDescription> sorts)
         {
             Items.SortDescriptions.Clear();
             foreach (SortDescription sort in sorts)
@@ -78,7 +78,7 @@ namespace ObvoTia.wpf.UI.Controls
         /// <summary>
         /// Shows only the rows whose title, artist or album holds text.
         /// </summary>
-        public void __n20cbd415d01aecf294136ba5(string text)
+        public void FilterTracks(string text)
         {
             Items.Filter = item => ((TrackInfo) item).Matches(text);
         }
@@ -86,23 +86,23 @@ namespace ObvoTia.wpf.UI.Controls
         /// <summary>
         /// Shows all rows again.
         /// </summary>
-        public void __nd0dca61395d2bf7d89bfa8fb()
+        public void ClearFilter()
         {
             Items.Filter = null;
         }
 
         /// <summary>
-        /// Empties jW.
+        /// Empties Tracks.
         /// </summary>
-        public void __n5efa1326157c408114ec2874()
+        public void ClearTracks()
         {
-            jW.Clear();
+            Tracks.Clear();
         }
 
         /// <summary>
         /// Selects the track and scrolls to it; null selects nothing.
         /// </summary>
-        public void __nd6a227d6c24cfa8f05313a6a(TrackInfo track)
+        public void SelectTrack(TrackInfo track)
         {
             SelectedItem = track;
             if (track != null)
@@ -114,7 +114,7 @@ namespace ObvoTia.wpf.UI.Controls
         /// <summary>
         /// The row after the selected one in the order shown: the first after the last or with none selected, null with no rows.
         /// </summary>
-        public TrackInfo __nfc2845d2a23b825b39669993()
+        public TrackInfo GetNextTrackOrFirst()
         {
             if (Items.Count == 0)
             {
@@ -126,7 +126,7 @@ namespace ObvoTia.wpf.UI.Controls
         /// <summary>
         /// The row after the selected one, null after the last.
         /// </summary>
-        public TrackInfo __n32b69b2d0631f190de324e96()
+        public TrackInfo GetNextTrack()
         {
             int index = SelectedIndex + 1;
             return index < Items.Count ? (TrackInfo) Items[index] : null;
@@ -135,7 +135,7 @@ namespace ObvoTia.wpf.UI.Controls
         /// <summary>
         /// A random row, not the selected one where there are two or more.
         /// </summary>
-        public TrackInfo __n087c92f677e9e962c96631ee()
+        public TrackInfo GetRandomTrack()
         {
             if (Items.Count == 0)
             {
