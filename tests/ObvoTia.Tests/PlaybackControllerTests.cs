@@ -24,7 +24,7 @@ namespace ObvoTia.Tests
             var controller = new PlaybackController(null, null, new AppState());
             foreach (GridType type in new[] {GridType.History, GridType.Main, GridType.Search, GridType.Favorites, GridType.Popular})
             {
-                controller.tl(type, "", type.ToString(), "#111111", "");
+                controller.AddPlayList(type, "", type.ToString(), "#111111", "");
             }
             return controller;
         }
@@ -77,95 +77,95 @@ namespace ObvoTia.Tests
             WriteWav(Path.Combine(sub, "untitled.wav"), null, null, null);
             File.WriteAllText(Path.Combine(music, "notes.txt"), "not music");
             PlaybackController controller = NewController();
-            controller.tm("Favorites");
+            controller.ShowPlayList("Favorites");
 
-            controller.uc(null);
-            Assert.Empty(controller.bY.Tracks);
+            controller.AddFolder(null);
+            Assert.Empty(controller.CurrentPlayList.Tracks);
 
-            controller.uc(music);
-            controller.uc(music);
+            controller.AddFolder(music);
+            controller.AddFolder(music);
 
-            Assert.Equal(2, controller.bY.Tracks.Count);
-            TrackInfo first = controller.bY.Tracks.Single(t => t.Source == Path.Combine(music, "one.wav"));
+            Assert.Equal(2, controller.CurrentPlayList.Tracks.Count);
+            TrackInfo first = controller.CurrentPlayList.Tracks.Single(t => t.Source == Path.Combine(music, "one.wav"));
             Assert.Equal("First", first.Title);
             Assert.Equal("Ann", first.Artist);
             Assert.Equal("Early", first.Album);
             Assert.Equal(2, first.TotalSeconds);
             Assert.Equal(128, first.Quality);
             Assert.Equal(0, first.Type);
-            Assert.Equal("untitled", controller.bY.Tracks.Single(t => t.Source == Path.Combine(sub, "untitled.wav")).Title);
-            Assert.Empty(controller.pr.Single(p => p.Name == "Main").Tracks);
+            Assert.Equal("untitled", controller.CurrentPlayList.Tracks.Single(t => t.Source == Path.Combine(sub, "untitled.wav")).Title);
+            Assert.Empty(controller.PlayLists.Single(p => p.Name == "Main").Tracks);
         }
 
         [Fact]
         public void AddingTracksToAListSkipsTheSourcesItHolds()
         {
             PlaybackController controller = NewController();
-            controller.tx("Favorites", new[] {Track("/a.mp3", "A")});
+            controller.AddTracks("Favorites", new[] {Track("/a.mp3", "A")});
 
-            controller.tx("Favorites", new[] {Track("/a.mp3", "A again"), Track("/b.mp3", "B")});
+            controller.AddTracks("Favorites", new[] {Track("/a.mp3", "A again"), Track("/b.mp3", "B")});
 
-            Assert.Equal(new[] {"A", "B"}, controller.pr.Single(p => p.Name == "Favorites").Tracks.Select(t => t.Title));
+            Assert.Equal(new[] {"A", "B"}, controller.PlayLists.Single(p => p.Name == "Favorites").Tracks.Select(t => t.Title));
         }
 
         [Fact]
         public void ListsWrittenByUdComeBackByUg()
         {
             PlaybackController controller = NewController();
-            controller.tx("Main", new[] {Track("/a.mp3", "A", "Ann"), Track("/b.mp3", "B")});
-            controller.tl(GridType.CustomPlayList, "", "Road", "", "");
-            controller.tx("Road", new[] {Track("/c.mp3", "C")});
-            controller.tx("Search", new[] {Track("/a.mp3", "A")});
-            controller.tl(GridType.Friends, "bob@example.org", "bob@example.org", "", "");
-            controller.tx("bob@example.org", new[] {Track("/d.mp3", "D")});
+            controller.AddTracks("Main", new[] {Track("/a.mp3", "A", "Ann"), Track("/b.mp3", "B")});
+            controller.AddPlayList(GridType.CustomPlayList, "", "Road", "", "");
+            controller.AddTracks("Road", new[] {Track("/c.mp3", "C")});
+            controller.AddTracks("Search", new[] {Track("/a.mp3", "A")});
+            controller.AddPlayList(GridType.Friends, "bob@example.org", "bob@example.org", "", "");
+            controller.AddTracks("bob@example.org", new[] {Track("/d.mp3", "D")});
 
-            controller.ud(_folder);
+            controller.SavePlayLists(_folder);
             PlaybackController reopened = NewController();
-            reopened.ug(_folder);
+            reopened.LoadPlayLists(_folder);
 
-            Assert.Equal(new[] {"A", "B"}, reopened.pr.Single(p => p.Name == "Main").Tracks.Select(t => t.Title));
-            Assert.Equal("Ann", reopened.pr.Single(p => p.Name == "Main").Tracks[0].Artist);
-            Assert.Equal("Road", reopened.bO.Single().Name);
-            Assert.Equal("C", reopened.bO.Single().Tracks.Single().Title);
-            Assert.Empty(reopened.pr.Single(p => p.Name == "Search").Tracks);
-            Assert.DoesNotContain(reopened.pr, p => p.Name == "bob@example.org");
+            Assert.Equal(new[] {"A", "B"}, reopened.PlayLists.Single(p => p.Name == "Main").Tracks.Select(t => t.Title));
+            Assert.Equal("Ann", reopened.PlayLists.Single(p => p.Name == "Main").Tracks[0].Artist);
+            Assert.Equal("Road", reopened.UserPlayLists.Single().Name);
+            Assert.Equal("C", reopened.UserPlayLists.Single().Tracks.Single().Title);
+            Assert.Empty(reopened.PlayLists.Single(p => p.Name == "Search").Tracks);
+            Assert.DoesNotContain(reopened.PlayLists, p => p.Name == "bob@example.org");
         }
 
         [Fact]
         public void RenamingAndRemovingAPlaylistTakeItsFileAlong()
         {
             PlaybackController controller = NewController();
-            controller.tl(GridType.CustomPlayList, "", "1", "", "");
-            controller.tx("1", new[] {Track("/c.mp3", "C")});
-            controller.ud(_folder);
+            controller.AddPlayList(GridType.CustomPlayList, "", "1", "", "");
+            controller.AddTracks("1", new[] {Track("/c.mp3", "C")});
+            controller.SavePlayLists(_folder);
 
-            controller.ue(_folder, "1", "Road");
+            controller.RenamePlayList(_folder, "1", "Road");
             PlaybackController reopened = NewController();
-            reopened.ug(_folder);
-            Assert.Equal("Road", controller.bO.Single().Name);
-            Assert.Equal("Road", reopened.bO.Single().Name);
-            Assert.Equal("C", reopened.bO.Single().Tracks.Single().Title);
+            reopened.LoadPlayLists(_folder);
+            Assert.Equal("Road", controller.UserPlayLists.Single().Name);
+            Assert.Equal("Road", reopened.UserPlayLists.Single().Name);
+            Assert.Equal("C", reopened.UserPlayLists.Single().Tracks.Single().Title);
 
-            controller.uf(_folder, "Road");
+            controller.DeletePlayList(_folder, "Road");
             reopened = NewController();
-            reopened.ug(_folder);
-            Assert.Empty(controller.bO);
-            Assert.Empty(reopened.bO);
+            reopened.LoadPlayLists(_folder);
+            Assert.Empty(controller.UserPlayLists);
+            Assert.Empty(reopened.UserPlayLists);
         }
 
         [Fact]
         public void SearchFindsAllMusicAndHistoryByArtistOrAlbumInAnyCase()
         {
             PlaybackController controller = NewController();
-            controller.tx("Main", new[] {Track("/a.mp3", "Rain", "The Waves"), Track("/b.mp3", "Sun", "Ann", "Summer")});
-            controller.tx("History", new[] {Track("/a.mp3", "Rain", "The Waves"), Track("/c.mp3", "Wind", "Bo", "Storm Waves")});
-            controller.tx("Favorites", new[] {Track("/d.mp3", "Waves", "Cy")});
-            var search = controller.pr.Single(p => p.Name == "Search").Tracks;
+            controller.AddTracks("Main", new[] {Track("/a.mp3", "Rain", "The Waves"), Track("/b.mp3", "Sun", "Ann", "Summer")});
+            controller.AddTracks("History", new[] {Track("/a.mp3", "Rain", "The Waves"), Track("/c.mp3", "Wind", "Bo", "Storm Waves")});
+            controller.AddTracks("Favorites", new[] {Track("/d.mp3", "Waves", "Cy")});
+            var search = controller.PlayLists.Single(p => p.Name == "Search").Tracks;
 
-            controller.ub(" ");
+            controller.Search(" ");
             Assert.Empty(search);
 
-            controller.ub("waves");
+            controller.Search("waves");
             Assert.Equal(new[] {"/a.mp3", "/c.mp3"}, search.Select(t => t.Source));
         }
     }

@@ -36,7 +36,7 @@ namespace ObvoTia.wpf.UI
         private readonly BitmapImage _noAlbumImage = new BitmapImage();
         private MediaServiceClient _musicServiceClient;
         private TrackDataGrid _trackGrid;
-        private PlaybackController _mm;
+        private PlaybackController _player;
         private PlayerState _currentPlayingState;
         private UserSession _userSession;
         private bool _isBrowserExpanded;
@@ -61,20 +61,20 @@ namespace ObvoTia.wpf.UI
 
             addFriendsControl.dC = _musicServiceClient;
 
-            _mm = new PlaybackController(browserView, helpBrowser, _mh);
-            _mm.pq = true;
-            _mm.xy += _mm_OnTrackPlaying;
-            _mm.xz += _mm_OnPlay;
-            _mm.ya += _mm_OnPlayListContextMenuOpening;
+            _player = new PlaybackController(browserView, helpBrowser, _mh);
+            _player.IsBrowserLoading = true;
+            _player.TrackPlaying += _player_OnTrackPlaying;
+            _player.PlayProgress += _player_OnPlay;
+            _player.PlayListContextMenuOpening += _player_OnPlayListContextMenuOpening;
 
             primarySlider.Maximum = 100;
-            primarySlider.Seconds = _mm.bN;
+            primarySlider.Seconds = _player.Volume;
             primarySlider.ValueChanged += _sliderTrackVolume_OnValueChanged;
             secondarySlider.Maximum = 100;
-            secondarySlider.Seconds = _mm.bM;
+            secondarySlider.Seconds = _player.BassBoost;
             secondarySlider.ValueChanged += _sliderBassBoost_OnValueChanged;
             progressSlider.ValueChanged += _sliderTrackPosition_OnValueChanged;
-            _currentPlayingState = _mm.tv();
+            _currentPlayingState = _player.GetState();
             GroupTracksDataGridBuild();
             LeftMenuBuild();
             ConnectService();
@@ -90,11 +90,11 @@ namespace ObvoTia.wpf.UI
 
         private void _PlayButton_Click(object sender, MouseButtonEventArgs e)
         {
-            if (!_mm.bK || _mm.S == null)
+            if (!_player.RandomMode || _player.NextTrack == null)
             {
                 SelectCurrentTrack();
             }
-            _mm.tu(_trackGrid.SelectedTracks.FirstOrDefault());
+            _player.Play(_trackGrid.SelectedTracks.FirstOrDefault());
         }
 
         private void _searchTrackbox_KeyUp(object sender, KeyEventArgs e)
@@ -109,8 +109,8 @@ namespace ObvoTia.wpf.UI
         {
             item.Focus();
             string key = item.Tag.ToString();
-            _mm.tm(key);
-            if (_mm.bY.Tracks.Any())
+            _player.ShowPlayList(key);
+            if (_player.CurrentPlayList.Tracks.Any())
             {
                 _trackGrid.HeadersVisibility = DataGridHeadersVisibility.All;
             }
@@ -118,15 +118,15 @@ namespace ObvoTia.wpf.UI
             {
                 _trackGrid.HeadersVisibility = DataGridHeadersVisibility.None;
             }
-            _trackGrid.Tracks = _mm.bY.Tracks;
+            _trackGrid.Tracks = _player.CurrentPlayList.Tracks;
             _trackGrid.ShowTracks();
-            if (_mm.bY.Columns != null)
+            if (_player.CurrentPlayList.Columns != null)
             {
-                _trackGrid.SetColumns(_mm.bY.Columns);
+                _trackGrid.SetColumns(_player.CurrentPlayList.Columns);
             }
-            if (_mm.bY.SortDescriptions != null)
+            if (_player.CurrentPlayList.SortDescriptions != null)
             {
-                _trackGrid.SetSortDescriptions(_mm.bY.SortDescriptions);
+                _trackGrid.SetSortDescriptions(_player.CurrentPlayList.SortDescriptions);
             }
         }
 
@@ -147,7 +147,7 @@ namespace ObvoTia.wpf.UI
 
         private void TrackGrid_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            _mm_OnPlayListContextMenuOpening(e);
+            _player_OnPlayListContextMenuOpening(e);
         }
 
         private void HtmlWindow_Error(object sender, WinForms.HtmlElementErrorEventArgs e)
@@ -225,7 +225,7 @@ namespace ObvoTia.wpf.UI
                                 groupTrackItem = popularNode;
                                 break;
                         }
-                        groupTrackItem.Tag = _mm.tl(enumValues, "", enumValues.ToString(), stringColorForMusicGrid, playListNameForCurrentPlaying).Name;
+                        groupTrackItem.Tag = _player.AddPlayList(enumValues, "", enumValues.ToString(), stringColorForMusicGrid, playListNameForCurrentPlaying).Name;
                         break;
                 }
             }
@@ -239,30 +239,30 @@ namespace ObvoTia.wpf.UI
 
         public void OnMainNodeClick(object sender, RoutedEventArgs e)
         {
-            if (_mm.bY.Type != GridType.Main)
+            if (_player.CurrentPlayList.Type != GridType.Main)
             {
-                _mm.tx(mainNode.Tag.ToString(), _trackGrid.SelectedTracks);
+                _player.AddTracks(mainNode.Tag.ToString(), _trackGrid.SelectedTracks);
             }
         }
 
         public void OnFavoritesMenuClick(object sender, RoutedEventArgs e)
         {
-            if (_mm.bY.Type != GridType.Favorites)
+            if (_player.CurrentPlayList.Type != GridType.Favorites)
             {
-                _mm.tx(favoritesNode.Tag.ToString(), _trackGrid.SelectedTracks);
+                _player.AddTracks(favoritesNode.Tag.ToString(), _trackGrid.SelectedTracks);
             }
         }
 
         public void OnPlaylistSubmenuClick(object sender, RoutedEventArgs e)
         {
             var menuItem = (MenuItem) sender;
-            _mm.tx(menuItem.Tag.ToString(), _trackGrid.SelectedTracks);
+            _player.AddTracks(menuItem.Tag.ToString(), _trackGrid.SelectedTracks);
         }
 
         public void OnPlaylistSubmenuItemClick(object sender, RoutedEventArgs e)
         {
             var menuItem = (MenuItem) sender;
-            _mm.tx(menuItem.Tag.ToString(), _trackGrid.SelectedTracks);
+            _player.AddTracks(menuItem.Tag.ToString(), _trackGrid.SelectedTracks);
         }
 
         public void OnOpenFolderClick(object sender, RoutedEventArgs e)
@@ -294,7 +294,7 @@ namespace ObvoTia.wpf.UI
         ///   Occurs when the user right clicks on the play list grid. This function builds the context menu and associated click handlers.
         /// </summary>
         /// <param name="e"> </param>
-        private void _mm_OnPlayListContextMenuOpening(ContextMenuEventArgs e)
+        private void _player_OnPlayListContextMenuOpening(ContextMenuEventArgs e)
         {
             var contextMenu = new ContextMenu();
 
@@ -375,9 +375,9 @@ namespace ObvoTia.wpf.UI
             }
         }
 
-        private void _mm_OnPlay(TrackInfo trackInfo)
+        private void _player_OnPlay(TrackInfo trackInfo)
         {
-            PlayerState playingState = _mm.tv();
+            PlayerState playingState = _player.GetState();
             if (_currentPlayingState != playingState || playingState == PlayerState.IsEnded)
             {
                 switch (playingState)
@@ -395,9 +395,9 @@ namespace ObvoTia.wpf.UI
                         pauseStateImage.Visibility = Visibility.Visible;
                         break;
                     case PlayerState.IsEnded:
-                        if (_mm.bL)
+                        if (_player.RepeatMode)
                         {
-                            _mm.tu();
+                            _player.Play();
                         }
                         else
                         {
@@ -409,7 +409,7 @@ namespace ObvoTia.wpf.UI
                         pauseStateImage.Visibility = Visibility.Hidden;
                         break;
                 }
-                stateLabel.Content = _mm.tv().ToString();
+                stateLabel.Content = _player.GetState().ToString();
             }
             progressSlider.Maximum = trackInfo.TotalSeconds;
             _currentPlayingState = playingState;
@@ -419,16 +419,16 @@ namespace ObvoTia.wpf.UI
             elapsedMirrorLabel.Content = elapsedLabel.Content;
             progressSlider.Seconds = trackInfo.CurrentSecond;
 
-            if (trackInfo.CurrentSecond == 30 && _mm.T.Source != _lastPlayedTrackSource)
+            if (trackInfo.CurrentSecond == 30 && _player.CurrentTrack.Source != _lastPlayedTrackSource)
             {
-                _musicServiceClient.km(_userSession, _mm.T, !(_mm.bY.Type == GridType.Popular));
-                _lastPlayedTrackSource = _mm.T.Source;
+                _musicServiceClient.km(_userSession, _player.CurrentTrack, !(_player.CurrentPlayList.Type == GridType.Popular));
+                _lastPlayedTrackSource = _player.CurrentTrack.Source;
             }
 
-            if (!String.IsNullOrEmpty(_mm.T.GetAlbumArtUrl()) &&
+            if (!String.IsNullOrEmpty(_player.CurrentTrack.GetAlbumArtUrl()) &&
                 albumArtImage.Source != null && !albumArtImage.Source.ToString().Contains(TextResolver.xd("WKKO")))
             {
-                albumArtImage.Source = LoadImage(_mm.T.GetAlbumArtUrl());
+                albumArtImage.Source = LoadImage(_player.CurrentTrack.GetAlbumArtUrl());
             }
         }
 
@@ -436,7 +436,7 @@ namespace ObvoTia.wpf.UI
         {
             if (_currentPlayingState != PlayerState.HaveNotPlayed)
             {
-                _mm.ts(value);
+                _player.Seek(value);
             }
         }
 
@@ -444,7 +444,7 @@ namespace ObvoTia.wpf.UI
         {
             if (_currentPlayingState != PlayerState.HaveNotPlayed)
             {
-                _mm.bM = value;
+                _player.BassBoost = value;
             }
         }
 
@@ -452,11 +452,11 @@ namespace ObvoTia.wpf.UI
         {
             if (_currentPlayingState != PlayerState.HaveNotPlayed)
             {
-                _mm.bN = value;
+                _player.Volume = value;
             }
         }
 
-        private void _mm_OnTrackPlaying(TrackInfo info)
+        private void _player_OnTrackPlaying(TrackInfo info)
         {
             titleLabel.Content = info.Title;
             titleLabel.Content = String.IsNullOrEmpty(info.Artist) ? info.Title : info.Artist + " → " + info.Title;
@@ -496,7 +496,7 @@ namespace ObvoTia.wpf.UI
 
         private void GetFollowingTrackInfoName()
         {
-            TrackInfo nextTrackInfo = _mm.tr();
+            TrackInfo nextTrackInfo = _player.GetNextTrack();
             if (nextTrackInfo != null)
             {
                 currentTrackLabel.Content = (String.IsNullOrEmpty(nextTrackInfo.Artist) ? nextTrackInfo.Title : nextTrackInfo.Artist + " → " + nextTrackInfo.Title);
@@ -570,7 +570,7 @@ namespace ObvoTia.wpf.UI
 
             if (_userSession != null)
             {
-                if (_currentPlayingState != PlayerState.IsPlaying || _mm.T.Type == 0)
+                if (_currentPlayingState != PlayerState.IsPlaying || _player.CurrentTrack.Type == 0)
                 {
                     mSendCurrent.IsEnabled = false;
                 }
@@ -701,7 +701,7 @@ namespace ObvoTia.wpf.UI
             if (MessageBox.Show(string.Concat(TextResolver.xd("~MZ\u001FFPJ\u001FLJMZ\u001FFPJ\u001FH^QK\u001FKP\u001F[ZSZKZ\u001FOS^FSVLK\u001F\u0018"), ((StackPanel) item.Header).Tag, TextResolver.xd("\u0018\u001F\0")),
                                 TextResolver.xd("{ZSZKZ\u001FoS^FSVLK"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
-                _mm.uf(_appFolder, ((StackPanel) item.Header).Tag.ToString());
+                _player.DeletePlayList(_appFolder, ((StackPanel) item.Header).Tag.ToString());
                 playlistsNode.Items.Remove(item);
             }
         }
@@ -743,7 +743,7 @@ namespace ObvoTia.wpf.UI
                     ((TextBlock) (stack.Children[0])).Text = newName;
                     stack.Tag = newName;
                     aSender.Tag = newName;
-                    _mm.ue(_appFolder, oldName, newName);
+                    _player.RenamePlayList(_appFolder, oldName, newName);
                     playlistsNode.Items.Refresh();
                 }
             }
@@ -754,10 +754,10 @@ namespace ObvoTia.wpf.UI
         private void _tvHitsHeader_MouseLeftButtonUp_GrabPopularTracksToReceivedGroup(object sender, RoutedEventArgs e)
         {
             var menuHeaderItem = (TreeViewItem) navigationTree.SelectedItem;
-            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _mm.T != null)
+            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _player.CurrentTrack != null)
             {
                 IList<TrackInfo> tis = new List<TrackInfo>();
-                tis.Add(_mm.T);
+                tis.Add(_player.CurrentTrack);
                 var contro2 = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), tis, _musicServiceClient);
                 contro2.dA = true;
                 overlayGrid.Children.Add(contro2);
@@ -769,7 +769,7 @@ namespace ObvoTia.wpf.UI
             TrackInfo track = _trackGrid.GetNextTrackOrFirst();
             _trackGrid.SelectTrack(track);
             SelectCurrentTrack();
-            _mm.tu(track);
+            _player.Play(track);
         }
 
         private void _home_PausePlayButton_Click(object sender, MouseButtonEventArgs e)
@@ -778,7 +778,7 @@ namespace ObvoTia.wpf.UI
             pauseButtonImage.Visibility = Visibility.Visible;
             if (_currentPlayingState == PlayerState.IsPlaying)
             {
-                _mm.tq();
+                _player.Pause();
                 playButtonImage.Visibility = Visibility.Visible;
                 pauseButtonImage.Visibility = Visibility.Hidden;
             }
@@ -786,10 +786,10 @@ namespace ObvoTia.wpf.UI
 
         private void mPrevious_Click(object sender, MouseButtonEventArgs e)
         {
-            TrackInfo track = _mm.S;
+            TrackInfo track = _player.NextTrack;
             _trackGrid.SelectTrack(track);
             SelectCurrentTrack();
-            _mm.tu(track);
+            _player.Play(track);
         }
 
         private void _playTrackOrPlaylist_Click(object sender, MouseButtonEventArgs e)
@@ -798,7 +798,7 @@ namespace ObvoTia.wpf.UI
             pauseButtonImage.Visibility = Visibility.Hidden;
             if (_currentPlayingState != PlayerState.IsPaused)
             {
-                _mm.tp();
+                _player.Resume();
                 playButtonImage.Visibility = Visibility.Hidden;
                 pauseButtonImage.Visibility = Visibility.Visible;
             }
@@ -806,9 +806,9 @@ namespace ObvoTia.wpf.UI
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            _mm.ug(_appFolder);
+            _player.LoadPlayLists(_appFolder);
 
-            foreach (CustomPlayList playlist in _mm.bO)
+            foreach (CustomPlayList playlist in _player.UserPlayLists)
             {
                 PushTvStack(playlist);
             }
@@ -827,7 +827,7 @@ namespace ObvoTia.wpf.UI
                 }
                 if (_appConfig.MusicManagerRepeatMode)
                 {
-                    _mm.bL = true;
+                    _player.RepeatMode = true;
                     _bRepeat_On_MouseDown(null, null);
                 }
 
@@ -887,10 +887,10 @@ namespace ObvoTia.wpf.UI
         {
             try
             {
-                _appConfig.MusicManagerRandomMode = _mm.bK;
-                _appConfig.MusicManagerRepeatMode = _mm.bL;
+                _appConfig.MusicManagerRandomMode = _player.RandomMode;
+                _appConfig.MusicManagerRepeatMode = _player.RepeatMode;
 
-                _mm.ud(_appFolder);
+                _player.SavePlayLists(_appFolder);
 
                 ConfigStorage.ik(string.Format(TextResolver.xd("D\u000FB~OO|PQYVX\u0011SK\\"), AppDomain.CurrentDomain.BaseDirectory), _appConfig);
                 if (_userSession != null)
@@ -918,7 +918,7 @@ namespace ObvoTia.wpf.UI
 
         private void _bRepeat_Off_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            _mm.bL = false;
+            _player.RepeatMode = false;
             repeatOffImage.Visibility = Visibility.Hidden;
             repeatOffIndicator.Visibility = Visibility.Hidden;
             repeatOnImage.Visibility = Visibility.Visible;
@@ -926,7 +926,7 @@ namespace ObvoTia.wpf.UI
 
         private void _bShuffle_Off_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            _mm.bK = false;
+            _player.RandomMode = false;
             shuffleOffImage.Visibility = Visibility.Hidden;
             shuffleOffIndicator.Visibility = Visibility.Hidden;
             shuffleOnImage.Visibility = Visibility.Visible;
@@ -936,7 +936,7 @@ namespace ObvoTia.wpf.UI
 
         private void _bRepeat_On_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            _mm.bL = true;
+            _player.RepeatMode = true;
             repeatOffImage.Visibility = Visibility.Visible;
             repeatOffIndicator.Visibility = Visibility.Visible;
             repeatOnImage.Visibility = Visibility.Hidden;
@@ -944,7 +944,7 @@ namespace ObvoTia.wpf.UI
 
         private void _bShuffle_On_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            _mm.bK = true;
+            _player.RandomMode = true;
             shuffleOffImage.Visibility = Visibility.Visible;
             shuffleOffIndicator.Visibility = Visibility.Visible;
             shuffleOnImage.Visibility = Visibility.Hidden;
@@ -1017,7 +1017,7 @@ namespace ObvoTia.wpf.UI
                 ShowTrackList(searchNode, GridType.Search);
                 _trackGrid.ClearTracks();
 
-                _mm.ub(searchTextBox.Text);
+                _player.Search(searchTextBox.Text);
                 e.Handled = true;
             }
             else if (e.Key == Key.Escape)
@@ -1051,7 +1051,7 @@ namespace ObvoTia.wpf.UI
         private void WebBrowserPlayer_Navigated(object sender, NavigationEventArgs e)
         {
             BrowserHelper.ic((WebBrowser) sender, true);
-            _mm.pq = false;
+            _player.IsBrowserLoading = false;
         }
 
         private void NewPlaylist_Click(object sender, RoutedEventArgs e)
@@ -1076,7 +1076,7 @@ namespace ObvoTia.wpf.UI
                 isFound = false;
             }
 
-            CustomPlayList playlist = _mm.tl(GridType.CustomPlayList, "", index.ToString(), "", "");
+            CustomPlayList playlist = _player.AddPlayList(GridType.CustomPlayList, "", index.ToString(), "", "");
             PushTvStack(playlist);
         }
 
@@ -1099,7 +1099,7 @@ namespace ObvoTia.wpf.UI
                         selectedPath = dialog.SelectedPath;
                         _appConfig.LastFolderAccessed = dialog.SelectedPath;
                     }
-                    _mm.uc(selectedPath);
+                    _player.AddFolder(selectedPath);
                 }
             }
             catch (Exception)
@@ -1199,9 +1199,9 @@ namespace ObvoTia.wpf.UI
 
         private void AddFriendNode(string name, string friendsId, Brush brushColor)
         {
-            if (!_mm.pr.Where(p => p.Name == friendsId).Any())
+            if (!_player.PlayLists.Where(p => p.Name == friendsId).Any())
             {
-                _mm.tl(GridType.Friends, friendsId, friendsId, "", "");
+                _player.AddPlayList(GridType.Friends, friendsId, friendsId, "", "");
             }
 
             var item = new TreeViewItem();
@@ -1440,7 +1440,7 @@ namespace ObvoTia.wpf.UI
                 AddToTvStack(fields[1], fields[0], Convert.ToInt32(fields[2]));
                 if (fields.Length > 6)
                 {
-                    _mm.tx(fields[0], new[] {new TrackInfo {Source = fields[3], Artist = fields[4], Title = fields[5], Type = Convert.ToInt32(fields[6])}});
+                    _player.AddTracks(fields[0], new[] {new TrackInfo {Source = fields[3], Artist = fields[4], Title = fields[5], Type = Convert.ToInt32(fields[6])}});
                 }
             }
             SortTvStack();
@@ -1553,12 +1553,12 @@ namespace ObvoTia.wpf.UI
 
         public void SelectCurrentTrack()
         {
-            if (_mm.bK)
+            if (_player.RandomMode)
             {
-                _mm.S = _trackGrid.GetRandomTrack();
+                _player.NextTrack = _trackGrid.GetRandomTrack();
                 return;
             }
-            _mm.S = _trackGrid.GetNextTrack();
+            _player.NextTrack = _trackGrid.GetNextTrack();
         }
 
         private void _trackAlbumArt_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -1595,7 +1595,7 @@ namespace ObvoTia.wpf.UI
             }
             else
             {
-                _mm.tu(_appConfig.FavoriteTracks[index]);
+                _player.Play(_appConfig.FavoriteTracks[index]);
             }
         }
 

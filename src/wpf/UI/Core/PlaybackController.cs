@@ -36,41 +36,41 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// All lists.
         /// </summary>
-        public readonly List<CustomPlayList> pr = new List<CustomPlayList>();
+        public readonly List<CustomPlayList> PlayLists = new List<CustomPlayList>();
         /// <summary>
         /// The list on show.
         /// </summary>
-        public CustomPlayList bY;
+        public CustomPlayList CurrentPlayList;
         /// <summary>
         /// The track playing.
         /// </summary>
-        public TrackInfo T;
+        public TrackInfo CurrentTrack;
         /// <summary>
         /// The following track.
         /// </summary>
-        public TrackInfo S;
+        public TrackInfo NextTrack;
         /// <summary>
         /// Shuffle.
         /// </summary>
-        public bool bK;
+        public bool RandomMode;
         /// <summary>
         /// Repeat.
         /// </summary>
-        public bool bL;
+        public bool RepeatMode;
         /// <summary>
         /// True while a browser page loads.
         /// </summary>
-        public bool pq;
+        public bool IsBrowserLoading;
 
         /// <summary>
         /// A track starts playing.
         /// </summary>
-        public event Action<TrackInfo> xy;
+        public event Action<TrackInfo> TrackPlaying;
         /// <summary>
         /// Once a second while playing, and once at the end.
         /// </summary>
-        public event Action<TrackInfo> xz;
-        public event Action<ContextMenuEventArgs> ya;
+        public event Action<TrackInfo> PlayProgress;
+        public event Action<ContextMenuEventArgs> PlayListContextMenuOpening;
 
         /// <summary>
         /// Takes the window's two WebBrowsers as objects: a method whose signature names a WPF type can't run
@@ -84,15 +84,15 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// The user play lists.
         /// </summary>
-        public IEnumerable<CustomPlayList> bO
+        public IEnumerable<CustomPlayList> UserPlayLists
         {
-            get { return pr.Where(p => p.Type == GridType.CustomPlayList); }
+            get { return PlayLists.Where(p => p.Type == GridType.CustomPlayList); }
         }
 
         /// <summary>
         /// Volume, 0-100.
         /// </summary>
-        public int bN
+        public int Volume
         {
             get { return _volume; }
             set
@@ -108,7 +108,7 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Bass boost, 0-100; 0 is flat.
         /// </summary>
-        public int bM
+        public int BassBoost
         {
             get { return _bassBoostLevel; }
             set
@@ -121,22 +121,22 @@ namespace ObvoTia.wpf.UI.Core
             }
         }
 
-        public CustomPlayList tl(GridType type, string friendId, string name, string colour, string caption)
+        public CustomPlayList AddPlayList(GridType type, string friendId, string name, string colour, string caption)
         {
             var playList = new CustomPlayList {Name = name, Type = type, Tracks = new ObservableCollection<TrackInfo>()};
-            pr.Add(playList);
+            PlayLists.Add(playList);
             return playList;
         }
 
-        public void tm(string name)
+        public void ShowPlayList(string name)
         {
-            bY = Find(name);
+            CurrentPlayList = Find(name);
         }
 
         /// <summary>
         /// Adds the tracks to the list named name, skipping the sources it holds.
         /// </summary>
-        public void tx(string name, IEnumerable<TrackInfo> tracks)
+        public void AddTracks(string name, IEnumerable<TrackInfo> tracks)
         {
             ObservableCollection<TrackInfo> listTracks = Find(name).Tracks;
             foreach (TrackInfo track in tracks)
@@ -151,7 +151,7 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Adds every audio and video file under folder to the list on show; null adds nothing.
         /// </summary>
-        public void uc(string folder)
+        public void AddFolder(string folder)
         {
             if (folder == null)
             {
@@ -167,7 +167,7 @@ namespace ObvoTia.wpf.UI.Core
                     tracks.Add(ReadTrack(path, isVideo));
                 }
             }
-            tx(bY.Name, tracks);
+            AddTracks(CurrentPlayList.Name, tracks);
         }
 
         private static TrackInfo ReadTrack(string path, bool isVideo)
@@ -197,13 +197,13 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Fills the Search list with the tracks of All Music and My History whose title, artist or album holds text.
         /// </summary>
-        public void ub(string text)
+        public void Search(string text)
         {
             if (String.IsNullOrWhiteSpace(text))
             {
                 return;
             }
-            tx(ListOf(GridType.Search).Name, pr.Where(p => p.Type == GridType.Main || p.Type == GridType.History)
+            AddTracks(ListOf(GridType.Search).Name, PlayLists.Where(p => p.Type == GridType.Main || p.Type == GridType.History)
                                                   .SelectMany(p => p.Tracks)
                                                   .Where(t => t.Matches(text)));
         }
@@ -211,9 +211,9 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Writes every list but Search and the friends' lists to folder, a file each.
         /// </summary>
-        public void ud(string folder)
+        public void SavePlayLists(string folder)
         {
-            foreach (CustomPlayList playList in pr.Where(p => p.Type != GridType.Search && p.Type != GridType.Friends))
+            foreach (CustomPlayList playList in PlayLists.Where(p => p.Type != GridType.Search && p.Type != GridType.Friends))
             {
                 ConfigStorage.ik(PlaylistPath(folder, playList.Name), playList.Tracks);
             }
@@ -222,20 +222,20 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Reads the lists of folder: a file named after a list refills it, any other becomes a user play list.
         /// </summary>
-        public void ug(string folder)
+        public void LoadPlayLists(string folder)
         {
             foreach (string path in Directory.GetFiles(folder, "*" + PlaylistExtension))
             {
                 string name = Path.GetFileNameWithoutExtension(path);
-                if (!pr.Any(p => p.Name == name))
+                if (!PlayLists.Any(p => p.Name == name))
                 {
-                    tl(GridType.CustomPlayList, "", name, "", "");
+                    AddPlayList(GridType.CustomPlayList, "", name, "", "");
                 }
-                tx(name, ConfigStorage.il<ObservableCollection<TrackInfo>>(path));
+                AddTracks(name, ConfigStorage.il<ObservableCollection<TrackInfo>>(path));
             }
         }
 
-        public void ue(string folder, string oldName, string newName)
+        public void RenamePlayList(string folder, string oldName, string newName)
         {
             Find(oldName).Name = newName;
             if (File.Exists(PlaylistPath(folder, oldName)))
@@ -244,20 +244,20 @@ namespace ObvoTia.wpf.UI.Core
             }
         }
 
-        public void uf(string folder, string name)
+        public void DeletePlayList(string folder, string name)
         {
-            pr.Remove(Find(name));
+            PlayLists.Remove(Find(name));
             File.Delete(PlaylistPath(folder, name));
         }
 
         private CustomPlayList Find(string name)
         {
-            return pr.First(p => p.Name == name);
+            return PlayLists.First(p => p.Name == name);
         }
 
         private CustomPlayList ListOf(GridType type)
         {
-            return pr.First(p => p.Type == type);
+            return PlayLists.First(p => p.Type == type);
         }
 
         private static string PlaylistPath(string folder, string name)
@@ -268,26 +268,26 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// The following track.
         /// </summary>
-        public TrackInfo tr()
+        public TrackInfo GetNextTrack()
         {
-            return S;
+            return NextTrack;
         }
 
         /// <summary>
         /// Plays the track playing again.
         /// </summary>
-        public void tu()
+        public void Play()
         {
-            tu(T);
+            Play(CurrentTrack);
         }
 
-        public void tu(TrackInfo track)
+        public void Play(TrackInfo track)
         {
             if (track == null)
             {
                 return;
             }
-            bool wasVideo = T != null && T.Type == 1;
+            bool wasVideo = CurrentTrack != null && CurrentTrack.Type == 1;
             if (_output != null)
             {
                 _output.Dispose();
@@ -297,11 +297,11 @@ namespace ObvoTia.wpf.UI.Core
                 _bassBoost = null;
             }
 
-            T = track;
-            T.CurrentSecond = 0;
+            CurrentTrack = track;
+            CurrentTrack.CurrentSecond = 0;
             if (track.Type == 1)
             {
-                pq = true;
+                IsBrowserLoading = true;
                 ((WebBrowser) _videoBrowser).Navigate(new Uri(track.Source));
             }
             else
@@ -312,17 +312,17 @@ namespace ObvoTia.wpf.UI.Core
                 }
                 _reader = new MediaFoundationReader(track.Source);
                 track.TotalSeconds = (int) _reader.TotalTime.TotalSeconds;
-                _bassBoost = new BassBoostSampleProvider(_reader.ToSampleProvider(), bM);
+                _bassBoost = new BassBoostSampleProvider(_reader.ToSampleProvider(), BassBoost);
                 _output = new WaveOutEvent();
                 _output.Init(_bassBoost);
-                _output.Volume = bN/100f;
+                _output.Volume = Volume/100f;
                 _output.Play();
             }
             _state = PlayerState.IsPlaying;
             AddToHistory(track);
-            if (xy != null)
+            if (TrackPlaying != null)
             {
-                xy(track);
+                TrackPlaying(track);
             }
 
             if (_clock == null)
@@ -354,17 +354,17 @@ namespace ObvoTia.wpf.UI.Core
 
         private void Clock_Tick(object sender, EventArgs e)
         {
-            if (tv() != PlayerState.IsBuffering)
+            if (GetState() != PlayerState.IsBuffering)
             {
                 if (_output != null)
                 {
-                    T.CurrentSecond = (int) _reader.CurrentTime.TotalSeconds;
+                    CurrentTrack.CurrentSecond = (int) _reader.CurrentTime.TotalSeconds;
                     if (_output.PlaybackState == PlaybackState.Stopped)
                     {
                         _state = PlayerState.IsEnded;
                     }
                 }
-                else if (++T.CurrentSecond >= T.TotalSeconds && T.TotalSeconds > 0)
+                else if (++CurrentTrack.CurrentSecond >= CurrentTrack.TotalSeconds && CurrentTrack.TotalSeconds > 0)
                 {
                     _state = PlayerState.IsEnded;
                 }
@@ -373,16 +373,16 @@ namespace ObvoTia.wpf.UI.Core
             {
                 _clock.Stop();
             }
-            if (xz != null)
+            if (PlayProgress != null)
             {
-                xz(T);
+                PlayProgress(CurrentTrack);
             }
         }
 
         /// <summary>
         /// Resumes the track playing, or when nothing has played yet plays the following track or the first of the list on show.
         /// </summary>
-        public void tp()
+        public void Resume()
         {
             if (_state == PlayerState.IsPaused)
             {
@@ -393,17 +393,17 @@ namespace ObvoTia.wpf.UI.Core
                 _state = PlayerState.IsPlaying;
                 _clock.Start();
             }
-            else if (T == null)
+            else if (CurrentTrack == null)
             {
-                tu(S ?? bY.Tracks.FirstOrDefault());
+                Play(NextTrack ?? CurrentPlayList.Tracks.FirstOrDefault());
             }
             else if (_state != PlayerState.IsPlaying)
             {
-                tu(T);
+                Play(CurrentTrack);
             }
         }
 
-        public void tq()
+        public void Pause()
         {
             if (_state != PlayerState.IsPlaying)
             {
@@ -420,18 +420,18 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Seeks the song playing.
         /// </summary>
-        public void ts(int seconds)
+        public void Seek(int seconds)
         {
             if (_reader != null)
             {
                 _reader.CurrentTime = TimeSpan.FromSeconds(seconds);
-                T.CurrentSecond = seconds;
+                CurrentTrack.CurrentSecond = seconds;
             }
         }
 
-        public PlayerState tv()
+        public PlayerState GetState()
         {
-            return _state == PlayerState.IsPlaying && T.Type == 1 && pq ? PlayerState.IsBuffering : _state;
+            return _state == PlayerState.IsPlaying && CurrentTrack.Type == 1 && IsBrowserLoading ? PlayerState.IsBuffering : _state;
         }
 
         /// <summary>
