@@ -34,11 +34,11 @@ namespace ObvoTia.Tests
         {
             var done = new TaskCompletionSource<UserSession>(TaskCreationOptions.RunContinuationsAsynchronously);
             Action<UserSession> handler = session => done.TrySetResult(session);
-            client.xv += handler;
+            client.ServiceSignInReceived += handler;
             client.SignIn(email, password);
             UserSession result = await Await(done);
-            client.xv -= handler;
-            Assert.False(client.eu);
+            client.ServiceSignInReceived -= handler;
+            Assert.False(client.IsSigningIn);
             return result;
         }
 
@@ -46,11 +46,11 @@ namespace ObvoTia.Tests
         {
             var done = new TaskCompletionSource<IList<string>>(TaskCreationOptions.RunContinuationsAsynchronously);
             Action<IList<string>> handler = lines => done.TrySetResult(lines);
-            client.xw += handler;
-            client.ky(session);
+            client.ServiceMediaMessagesReceived += handler;
+            client.GetFriendLines(session);
             IList<string> result = await Await(done);
-            client.xw -= handler;
-            Assert.False(client.ex);
+            client.ServiceMediaMessagesReceived -= handler;
+            Assert.False(client.IsFetchingFriendLines);
             return result;
         }
 

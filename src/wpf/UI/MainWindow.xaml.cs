@@ -28,7 +28,7 @@ namespace ObvoTia.wpf.UI
     /// </summary>
     public partial class MainWindow : Window
     {
-        private readonly AppState _mh = new AppState();
+        private readonly AppState _appState = new AppState();
         private ApplicationConfiguration _appConfig = new ApplicationConfiguration();
         private readonly string _appFolder = AppDomain.CurrentDomain.BaseDirectory + TextResolver.xd("oS^FSVLKLc");
         private readonly Timer _pingTimer = new Timer();
@@ -55,13 +55,13 @@ namespace ObvoTia.wpf.UI
             _pingTimer.Interval = 5*1000;
             _pingTimer.Elapsed += _pingTimer_Elapsed;
 
-            _musicServiceClient = new MediaServiceClient(_mh);
-            _musicServiceClient.xv += _musicServiceClient_ServiceSignInReceived;
-            _musicServiceClient.xw += _musicServiceClient_ServiceMediaMessagesReceived;
+            _musicServiceClient = new MediaServiceClient(_appState);
+            _musicServiceClient.ServiceSignInReceived += _musicServiceClient_ServiceSignInReceived;
+            _musicServiceClient.ServiceMediaMessagesReceived += _musicServiceClient_ServiceMediaMessagesReceived;
 
-            addFriendsControl.dC = _musicServiceClient;
+            addFriendsControl.ServiceClient = _musicServiceClient;
 
-            _player = new PlaybackController(browserView, helpBrowser, _mh);
+            _player = new PlaybackController(browserView, helpBrowser, _appState);
             _player.IsBrowserLoading = true;
             _player.TrackPlaying += _player_OnTrackPlaying;
             _player.PlayProgress += _player_OnPlay;
@@ -166,7 +166,7 @@ namespace ObvoTia.wpf.UI
 
         private void ConnectService()
         {
-            _musicServiceClient.kz();
+            _musicServiceClient.CheckNetwork();
         }
 
         private void LeftMenuBuild()
@@ -275,7 +275,7 @@ namespace ObvoTia.wpf.UI
 
         public void OnFriendMenuClick(object sender, RoutedEventArgs e)
         {
-            if (!_mh.cI)
+            if (!_appState.IsOnline)
             {
                 titleLabel.Content = TextResolver.xd("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
                 return;
@@ -284,7 +284,7 @@ namespace ObvoTia.wpf.UI
             if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _trackGrid.SelectedTracks != null && _trackGrid.SelectedTracks.Any())
             {
                 var control = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), _trackGrid.SelectedTracks, _musicServiceClient);
-                control.dA = true;
+                control.IsShown = true;
                 overlayGrid.Children.Add(control);
             }
             e.Handled = true;
@@ -421,7 +421,7 @@ namespace ObvoTia.wpf.UI
 
             if (trackInfo.CurrentSecond == 30 && _player.CurrentTrack.Source != _lastPlayedTrackSource)
             {
-                _musicServiceClient.km(_userSession, _player.CurrentTrack, !(_player.CurrentPlayList.Type == GridType.Popular));
+                _musicServiceClient.ReportListen(_userSession, _player.CurrentTrack, !(_player.CurrentPlayList.Type == GridType.Popular));
                 _lastPlayedTrackSource = _player.CurrentTrack.Source;
             }
 
@@ -680,9 +680,9 @@ namespace ObvoTia.wpf.UI
             var menuHeaderItem = (TreeViewItem) navigationTree.SelectedItem;
             if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _trackGrid.SelectedTracks != null && _trackGrid.SelectedTracks.Any())
             {
-                var contro2 = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), _trackGrid.SelectedTracks, _musicServiceClient);
-                contro2.dA = true;
-                overlayGrid.Children.Add(contro2);
+                var control = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), _trackGrid.SelectedTracks, _musicServiceClient);
+                control.IsShown = true;
+                overlayGrid.Children.Add(control);
             }
         }
 
@@ -758,9 +758,9 @@ namespace ObvoTia.wpf.UI
             {
                 IList<TrackInfo> tis = new List<TrackInfo>();
                 tis.Add(_player.CurrentTrack);
-                var contro2 = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), tis, _musicServiceClient);
-                contro2.dA = true;
-                overlayGrid.Children.Add(contro2);
+                var control = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), tis, _musicServiceClient);
+                control.IsShown = true;
+                overlayGrid.Children.Add(control);
             }
         }
 
@@ -1305,7 +1305,7 @@ namespace ObvoTia.wpf.UI
 
         private void _sPartnerController_MouseLeftButtonUp2(object sender, MouseButtonEventArgs e)
         {
-            if (!_mh.cI)
+            if (!_appState.IsOnline)
             {
                 titleLabel.Content = TextResolver.xd("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
                 return;
@@ -1321,12 +1321,12 @@ namespace ObvoTia.wpf.UI
 
         private void ShowLoginPopup()
         {
-            if (!_mh.cI)
+            if (!_appState.IsOnline)
             {
                 titleLabel.Content = TextResolver.xd("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
                 return;
             }
-            if (!_musicServiceClient.eu)
+            if (!_musicServiceClient.IsSigningIn)
             {
                 loginPopup.Placement = PlacementMode.Center;
                 loginPopup.StaysOpen = false;
@@ -1341,7 +1341,7 @@ namespace ObvoTia.wpf.UI
 
         private void _mi_SignOut_Click(object sender, RoutedEventArgs e)
         {
-            if (!_musicServiceClient.eu)
+            if (!_musicServiceClient.IsSigningIn)
             {
                 _pingTimer.Enabled = false;
                 _musicServiceClient.SignOut(_userSession);
@@ -1350,9 +1350,9 @@ namespace ObvoTia.wpf.UI
 
         private void AddPartnerMenuHandler(object sender, RoutedEventArgs e)
         {
-            if (!_musicServiceClient.eu && _userSession != null)
+            if (!_musicServiceClient.IsSigningIn && _userSession != null)
             {
-                addFriendsControl.dA = true;
+                addFriendsControl.IsShown = true;
             }
         }
 
@@ -1375,10 +1375,10 @@ namespace ObvoTia.wpf.UI
             {
                 friendsNode.Items.Clear();
 
-                addFriendsControl.di = userSession;
+                addFriendsControl.Session = userSession;
                 userNameLabel.Content = userSession.DisplayName + " ☻";
                 loginPopup.IsOpen = false;
-                _musicServiceClient.ky(userSession);
+                _musicServiceClient.GetFriendLines(userSession);
                 _pingTimer.Enabled = true;
 
                 _appConfig.UserLogin = new Core.UserLogin
@@ -1407,10 +1407,10 @@ namespace ObvoTia.wpf.UI
 
         private void _pingTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            if (_userSession != null && !_musicServiceClient.ex)
+            if (_userSession != null && !_musicServiceClient.IsFetchingFriendLines)
             {
                 _pingTimer.Enabled = false;
-                _musicServiceClient.ky(_userSession);
+                _musicServiceClient.GetFriendLines(_userSession);
             }
         }
 

@@ -14,11 +14,11 @@ namespace ObvoTia.wpf.UI.Controls
         /// <summary>
         /// The service client.
         /// </summary>
-        public MediaServiceClient dC;
+        public MediaServiceClient ServiceClient;
         /// <summary>
         /// The signed-in user.
         /// </summary>
-        public UserSession di;
+        public UserSession Session;
 
         public Control_AddFriends()
         {
@@ -28,7 +28,7 @@ namespace ObvoTia.wpf.UI.Controls
         /// <summary>
         /// Shows or hides the control.
         /// </summary>
-        public bool dA
+        public bool IsShown
         {
             get { return Visibility == Visibility.Visible; }
             set { Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
@@ -38,16 +38,16 @@ namespace ObvoTia.wpf.UI.Controls
         {
             if (!String.IsNullOrEmpty(emailTextBox.Text))
             {
-                dC.AddFriend(di, emailTextBox.Text);
+                ServiceClient.AddFriend(Session, emailTextBox.Text);
                 emailTextBox.Text = "";
-                dA = false;
+                IsShown = false;
             }
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             emailTextBox.Text = "";
-            dA = false;
+            IsShown = false;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace ObvoTia.wpf.UI.Controls
         /// <summary>
         /// Shows or hides the control.
         /// </summary>
-        public bool dA
+        public bool IsShown
         {
             get { return Visibility == Visibility.Visible; }
             set { Visibility = value ? Visibility.Visible : Visibility.Collapsed; }

@@ -5,7 +5,7 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Connected to the network.
         /// </summary>
-        public bool cI { get; set; }
+        public bool IsOnline { get; set; }
     }
 
     public enum PlayerState

@@ -22,19 +22,19 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// A sign-in or sign-out ended: the session, or null when it failed or signed out.
         /// </summary>
-        public event Action<UserSession> xv;
+        public event Action<UserSession> ServiceSignInReceived;
         /// <summary>
         /// The friend lines, or null when the call failed.
         /// </summary>
-        public event Action<IList<string>> xw;
+        public event Action<IList<string>> ServiceMediaMessagesReceived;
         /// <summary>
         /// True while a sign-in or sign-out runs.
         /// </summary>
-        public bool eu;
+        public bool IsSigningIn;
         /// <summary>
         /// True while the friend lines are fetched.
         /// </summary>
-        public bool ex;
+        public bool IsFetchingFriendLines;
 
         public MediaServiceClient(AppState appState)
         {
@@ -45,20 +45,20 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Sets whether the network is available.
         /// </summary>
-        public void kz()
+        public void CheckNetwork()
         {
-            _appState.cI = NetworkInterface.GetIsNetworkAvailable();
+            _appState.IsOnline = NetworkInterface.GetIsNetworkAvailable();
         }
 
         public void SignIn(string email, string password)
         {
-            eu = true;
+            IsSigningIn = true;
             Run(() => _service.SignIn(email, password), SignInEnded);
         }
 
         public void SignOut(UserSession session)
         {
-            eu = true;
+            IsSigningIn = true;
             Run(() =>
             {
                 _service.SignOut(session);
@@ -68,25 +68,25 @@ namespace ObvoTia.wpf.UI.Core
 
         private void SignInEnded(UserSession session)
         {
-            eu = false;
-            if (xv != null)
+            IsSigningIn = false;
+            if (ServiceSignInReceived != null)
             {
-                xv(session);
+                ServiceSignInReceived(session);
             }
         }
 
         /// <summary>
         /// Fetches the friend lines.
         /// </summary>
-        public void ky(UserSession session)
+        public void GetFriendLines(UserSession session)
         {
-            ex = true;
+            IsFetchingFriendLines = true;
             Run(() => _service.GetFriendLines(session), lines =>
             {
-                ex = false;
-                if (xw != null)
+                IsFetchingFriendLines = false;
+                if (ServiceMediaMessagesReceived != null)
                 {
-                    xw(lines);
+                    ServiceMediaMessagesReceived(lines);
                 }
             });
         }
@@ -94,7 +94,7 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Reports a track listened to for 30 seconds; without a session nothing.
         /// </summary>
-        public void km(UserSession session, TrackInfo track, bool counted)
+        public void ReportListen(UserSession session, TrackInfo track, bool counted)
         {
             if (session != null)
             {
