@@ -20,8 +20,8 @@ namespace ObvoTia.Tests
             settings.FavoriteTracks[3] = new TrackInfo {Source = "/music/a.mp3", Artist = "Ann", Title = "Song"};
             try
             {
-                ConfigStorage.ik(path, settings);
-                var read = ConfigStorage.il<ApplicationConfiguration>(path);
+                ConfigStorage.Save(path, settings);
+                var read = ConfigStorage.Load<ApplicationConfiguration>(path);
 
                 Assert.True(read.MusicManagerRandomMode);
                 Assert.True(read.MusicManagerRepeatMode);
@@ -41,13 +41,13 @@ namespace ObvoTia.Tests
         [Fact]
         public void XdDecodesTheWindowsTexts()
         {
-            Assert.Equal("Login Failed", TextResolver.xd("sPXVQ\u001Fy^VSZ["));
+            Assert.Equal("Login Failed", TextResolver.Decode("sPXVQ\u001Fy^VSZ["));
         }
 
         [Fact]
         public void DmFormatsMinutesAndSeconds()
         {
-            Assert.Equal("2:05", TimeFormatter.dm(125*1000));
+            Assert.Equal("2:05", TimeFormatter.Format(125*1000));
         }
     }
 }

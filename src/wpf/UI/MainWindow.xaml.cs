@@ -30,7 +30,7 @@ namespace ObvoTia.wpf.UI
     {
         private readonly AppState _appState = new AppState();
         private ApplicationConfiguration _appConfig = new ApplicationConfiguration();
-        private readonly string _appFolder = AppDomain.CurrentDomain.BaseDirectory + TextResolver.xd("oS^FSVLKLc");
+        private readonly string _appFolder = AppDomain.CurrentDomain.BaseDirectory + TextResolver.Decode("oS^FSVLKLc");
         private readonly Timer _pingTimer = new Timer();
         private string _lastPlayedTrackSource = "";
         private readonly BitmapImage _noAlbumImage = new BitmapImage();
@@ -80,12 +80,12 @@ namespace ObvoTia.wpf.UI
             ConnectService();
 
             var borderClock = new EdgeShadowBinder(this);
-            borderClock.vr(leftEdgeRectangle);
-            borderClock.vv(rightEdgeRectangle);
+            borderClock.BindLeftEdge(leftEdgeRectangle);
+            borderClock.BindRightEdge(rightEdgeRectangle);
 
-            AppBootstrapper.dk();
-            friendsNode.Items.SortDescriptions.Add(new SortDescription(TextResolver.xd("wZ^[ZM"), ListSortDirection.Ascending));
-            playlistsNode.Items.SortDescriptions.Add(new SortDescription(TextResolver.xd("k^X"), ListSortDirection.Ascending));
+            AppBootstrapper.CreatePlaylistsFolder();
+            friendsNode.Items.SortDescriptions.Add(new SortDescription(TextResolver.Decode("wZ^[ZM"), ListSortDirection.Ascending));
+            playlistsNode.Items.SortDescriptions.Add(new SortDescription(TextResolver.Decode("k^X"), ListSortDirection.Ascending));
         }
 
         private void _PlayButton_Click(object sender, MouseButtonEventArgs e)
@@ -202,7 +202,7 @@ namespace ObvoTia.wpf.UI
                                 break;
                             case GridType.Main:
                                 stringColorForMusicGrid = "#ffffffff";
-                                playListNameForCurrentPlaying = TextResolver.xd("\u001C\u0008Y\r\n\r\r");
+                                playListNameForCurrentPlaying = TextResolver.Decode("\u001C\u0008Y\r\n\r\r");
 
                                 groupTrackItem = mainNode;
                                 break;
@@ -214,7 +214,7 @@ namespace ObvoTia.wpf.UI
                                 break;
                             case GridType.Favorites:
                                 stringColorForMusicGrid = "#00FF00";
-                                playListNameForCurrentPlaying = TextResolver.xd("\u001C\r\u000E\n]\u000B\u000B");
+                                playListNameForCurrentPlaying = TextResolver.Decode("\u001C\r\u000E\n]\u000B\u000B");
 
                                 groupTrackItem = favoritesNode;
                                 break;
@@ -230,7 +230,7 @@ namespace ObvoTia.wpf.UI
                 }
             }
 
-            dataGridForMusic = CreatePlaylistGrid(GridType.Main, "#FF000000", TextResolver.xd("\u001C\u0008Y\r\n\r\r"));
+            dataGridForMusic = CreatePlaylistGrid(GridType.Main, "#FF000000", TextResolver.Decode("\u001C\u0008Y\r\n\r\r"));
             Grid.SetColumn(dataGridForMusic, 1);
             Grid.SetRow(dataGridForMusic, 1);
             titleBarGrid.Children.Add(dataGridForMusic);
@@ -277,11 +277,11 @@ namespace ObvoTia.wpf.UI
         {
             if (!_appState.IsOnline)
             {
-                titleLabel.Content = TextResolver.xd("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
+                titleLabel.Content = TextResolver.Decode("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
                 return;
             }
             var menuHeaderItem = (MenuItem) e.Source;
-            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _trackGrid.SelectedTracks != null && _trackGrid.SelectedTracks.Any())
+            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.Decode("\u007F")) > -1 && _trackGrid.SelectedTracks != null && _trackGrid.SelectedTracks.Any())
             {
                 var control = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), _trackGrid.SelectedTracks, _musicServiceClient);
                 control.IsShown = true;
@@ -300,18 +300,18 @@ namespace ObvoTia.wpf.UI
 
             var mPlay = new MenuItem
                             {
-                                Header = TextResolver.xd("~[[\u001FKP\u001FoS^FSVLK")
+                                Header = TextResolver.Decode("~[[\u001FKP\u001FoS^FSVLK")
                             };
 
             var mMain = new MenuItem
                             {
-                                Header = TextResolver.xd("~[[\u001FKP\u001Fr^VQ")
+                                Header = TextResolver.Decode("~[[\u001FKP\u001Fr^VQ")
                             };
             mMain.Click += OnMainNodeClick;
             mPlay.Items.Add(mMain);
             var mFavorites = new MenuItem
                                  {
-                                     Header = TextResolver.xd("~[[\u001FKP\u001Fy^IPMVKZL")
+                                     Header = TextResolver.Decode("~[[\u001FKP\u001Fy^IPMVKZL")
                                  };
             mFavorites.Click += OnFavoritesMenuClick;
             mPlay.Items.Add(mFavorites);
@@ -334,7 +334,7 @@ namespace ObvoTia.wpf.UI
 
             var mOpenLocation = new MenuItem
                                     {
-                                        Header = TextResolver.xd("pOZQ\u001FyVSZ\u001FsP\\^KVPQ")
+                                        Header = TextResolver.Decode("pOZQ\u001FyVSZ\u001FsP\\^KVPQ")
                                     };
             mOpenLocation.Click += OnOpenFolderClick;
             contextMenu.Items.Add(mOpenLocation);
@@ -347,7 +347,7 @@ namespace ObvoTia.wpf.UI
 
             var mSendToFriend = new MenuItem
                                     {
-                                        Header = TextResolver.xd("lZQ[\u001FKP\u001FyMVZQ[")
+                                        Header = TextResolver.Decode("lZQ[\u001FKP\u001FyMVZQ[")
                                     };
             mSendToFriend.Click += OnFriendMenuClick;
             contextMenu.Items.Add(mSendToFriend);
@@ -413,9 +413,9 @@ namespace ObvoTia.wpf.UI
             }
             progressSlider.Maximum = trackInfo.TotalSeconds;
             _currentPlayingState = playingState;
-            durationLabel.Content = TimeFormatter.dm(trackInfo.TotalSeconds*1000);
+            durationLabel.Content = TimeFormatter.Format(trackInfo.TotalSeconds*1000);
             durationMirrorLabel.Content = durationLabel.Content;
-            elapsedLabel.Content = TimeFormatter.dm(trackInfo.CurrentSecond*1000);
+            elapsedLabel.Content = TimeFormatter.Format(trackInfo.CurrentSecond*1000);
             elapsedMirrorLabel.Content = elapsedLabel.Content;
             progressSlider.Seconds = trackInfo.CurrentSecond;
 
@@ -426,7 +426,7 @@ namespace ObvoTia.wpf.UI
             }
 
             if (!String.IsNullOrEmpty(_player.CurrentTrack.GetAlbumArtUrl()) &&
-                albumArtImage.Source != null && !albumArtImage.Source.ToString().Contains(TextResolver.xd("WKKO")))
+                albumArtImage.Source != null && !albumArtImage.Source.ToString().Contains(TextResolver.Decode("WKKO")))
             {
                 albumArtImage.Source = LoadImage(_player.CurrentTrack.GetAlbumArtUrl());
             }
@@ -461,7 +461,7 @@ namespace ObvoTia.wpf.UI
             titleLabel.Content = info.Title;
             titleLabel.Content = String.IsNullOrEmpty(info.Artist) ? info.Title : info.Artist + " → " + info.Title;
 
-            durationLabel.Content = TimeFormatter.dm(info.TotalSeconds*1000);
+            durationLabel.Content = TimeFormatter.Format(info.TotalSeconds*1000);
             durationMirrorLabel.Content = durationLabel.Content;
 
             playButtonImage.Visibility = Visibility.Hidden;
@@ -503,7 +503,7 @@ namespace ObvoTia.wpf.UI
             }
             else
             {
-                currentTrackLabel.Content = TextResolver.xd("qPQZ");
+                currentTrackLabel.Content = TextResolver.Decode("qPQZ");
             }
         }
 
@@ -549,21 +549,21 @@ namespace ObvoTia.wpf.UI
 
             var mSendCurrent = new MenuItem
                                    {
-                                       Header = TextResolver.xd("lZQ[\u001FLPQX\u001F\\JMMZQKSF\u001FOS^FVQX")
+                                       Header = TextResolver.Decode("lZQ[\u001FLPQX\u001F\\JMMZQKSF\u001FOS^FVQX")
                                    };
             mSendCurrent.Click += _tvHitsHeader_MouseLeftButtonUp_GrabPopularTracksToReceivedGroup;
             contextMenu.Items.Add(mSendCurrent);
 
             var mSendSelected = new MenuItem
                                     {
-                                        Header = TextResolver.xd("lZQ[\u001FLZSZ\\KZ[\u001FLPQXL")
+                                        Header = TextResolver.Decode("lZQ[\u001FLZSZ\\KZ[\u001FLPQXL")
                                     };
             mSendSelected.Click += _tvHitsHeader_MouseLeftButtonUp_GrabPartnerTracksToReceivedGroup;
             contextMenu.Items.Add(mSendSelected);
 
             var mAddPartner = new MenuItem
                                   {
-                                      Header = TextResolver.xd("~[[\u001F^\u001FYMVZQ[")
+                                      Header = TextResolver.Decode("~[[\u001F^\u001FYMVZQ[")
                                   };
             mAddPartner.Click += AddPartnerMenuHandler;
             contextMenu.Items.Add(mAddPartner);
@@ -583,7 +583,7 @@ namespace ObvoTia.wpf.UI
             {
                 mSendCurrent.IsEnabled = false;
                 mSendSelected.IsEnabled = false;
-                mAddPartner.Header = TextResolver.xd("lVXQ\u001FVQ\u001FKP\u001F^[[\u001F^\u001FYMVZQ[");
+                mAddPartner.Header = TextResolver.Decode("lVXQ\u001FVQ\u001FKP\u001F^[[\u001F^\u001FYMVZQ[");
                 mAddPartner.Click += _mi_LogIn_Click;
                 mAddPartner.IsEnabled = false;
             }
@@ -597,12 +597,12 @@ namespace ObvoTia.wpf.UI
 
             var mAddPartner = new MenuItem
                                   {
-                                      Header = TextResolver.xd("~[[\u001F^\u001FYMVZQ[")
+                                      Header = TextResolver.Decode("~[[\u001F^\u001FYMVZQ[")
                                   };
             mAddPartner.Click += AddPartnerMenuHandler;
             if (_userSession == null)
             {
-                mAddPartner.Header = TextResolver.xd("lVXQ\u001FVQ\u001FKP\u001F^[[\u001F^\u001FYMVZQ[");
+                mAddPartner.Header = TextResolver.Decode("lVXQ\u001FVQ\u001FKP\u001F^[[\u001F^\u001FYMVZQ[");
                 mAddPartner.Click += _mi_LogIn_Click;
                 mAddPartner.IsEnabled = false;
             }
@@ -617,7 +617,7 @@ namespace ObvoTia.wpf.UI
 
             var mNewPlaylist = new MenuItem
                                    {
-                                       Header = TextResolver.xd("qZH\u001FoS^FSVLK")
+                                       Header = TextResolver.Decode("qZH\u001FoS^FSVLK")
                                    };
             mNewPlaylist.Click += NewPlaylist_Click;
             contextMenu.Items.Add(mNewPlaylist);
@@ -631,21 +631,21 @@ namespace ObvoTia.wpf.UI
 
             var mRename = new MenuItem
                               {
-                                  Header = TextResolver.xd("mZQ^RZ")
+                                  Header = TextResolver.Decode("mZQ^RZ")
                               };
             mRename.Click += RenamePlaylist_Click;
             contextMenu.Items.Add(mRename);
 
             var mAddMusic = new MenuItem
                                 {
-                                    Header = TextResolver.xd("~[[\u001FrJLV\\\u001FYMPR\u001F|PROJKZM")
+                                    Header = TextResolver.Decode("~[[\u001FrJLV\\\u001FYMPR\u001F|PROJKZM")
                                 };
             mAddMusic.Click += AddMusicFromComputer_Click;
             contextMenu.Items.Add(mAddMusic);
 
             var mDelete = new MenuItem
                               {
-                                  Header = TextResolver.xd("{ZSZKZ")
+                                  Header = TextResolver.Decode("{ZSZKZ")
                               };
             mDelete.Click += DeletePlaylist_Click;
             contextMenu.Items.Add(mDelete);
@@ -659,7 +659,7 @@ namespace ObvoTia.wpf.UI
 
             var mAddMusic = new MenuItem
                                 {
-                                    Header = TextResolver.xd("~[[\u001FrJLV\\\u001FYMPR\u001F|PROJKZM")
+                                    Header = TextResolver.Decode("~[[\u001FrJLV\\\u001FYMPR\u001F|PROJKZM")
                                 };
             mAddMusic.Click += AddMusicFromComputer_Click;
             contextMenu.Items.Add(mAddMusic);
@@ -678,7 +678,7 @@ namespace ObvoTia.wpf.UI
         private void _tvHitsHeader_MouseLeftButtonUp_GrabPartnerTracksToReceivedGroup(object aSender, RoutedEventArgs e)
         {
             var menuHeaderItem = (TreeViewItem) navigationTree.SelectedItem;
-            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _trackGrid.SelectedTracks != null && _trackGrid.SelectedTracks.Any())
+            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.Decode("\u007F")) > -1 && _trackGrid.SelectedTracks != null && _trackGrid.SelectedTracks.Any())
             {
                 var control = new Control_SendFriendMusicRequest(_userSession, menuHeaderItem.Tag.ToString(), _trackGrid.SelectedTracks, _musicServiceClient);
                 control.IsShown = true;
@@ -698,8 +698,8 @@ namespace ObvoTia.wpf.UI
 
         private void DeletePlaylist(TreeViewItem item)
         {
-            if (MessageBox.Show(string.Concat(TextResolver.xd("~MZ\u001FFPJ\u001FLJMZ\u001FFPJ\u001FH^QK\u001FKP\u001F[ZSZKZ\u001FOS^FSVLK\u001F\u0018"), ((StackPanel) item.Header).Tag, TextResolver.xd("\u0018\u001F\0")),
-                                TextResolver.xd("{ZSZKZ\u001FoS^FSVLK"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+            if (MessageBox.Show(string.Concat(TextResolver.Decode("~MZ\u001FFPJ\u001FLJMZ\u001FFPJ\u001FH^QK\u001FKP\u001F[ZSZKZ\u001FOS^FSVLK\u001F\u0018"), ((StackPanel) item.Header).Tag, TextResolver.Decode("\u0018\u001F\0")),
+                                TextResolver.Decode("{ZSZKZ\u001FoS^FSVLK"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 _player.DeletePlayList(_appFolder, ((StackPanel) item.Header).Tag.ToString());
                 playlistsNode.Items.Remove(item);
@@ -754,7 +754,7 @@ namespace ObvoTia.wpf.UI
         private void _tvHitsHeader_MouseLeftButtonUp_GrabPopularTracksToReceivedGroup(object sender, RoutedEventArgs e)
         {
             var menuHeaderItem = (TreeViewItem) navigationTree.SelectedItem;
-            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.xd("\u007F")) > -1 && _player.CurrentTrack != null)
+            if (menuHeaderItem.Tag.ToString().IndexOf(TextResolver.Decode("\u007F")) > -1 && _player.CurrentTrack != null)
             {
                 IList<TrackInfo> tis = new List<TrackInfo>();
                 tis.Add(_player.CurrentTrack);
@@ -813,9 +813,9 @@ namespace ObvoTia.wpf.UI
                 PushTvStack(playlist);
             }
 
-            if (File.Exists(string.Format(TextResolver.xd("D\u000FB~OO|PQYVX\u0011SK\\"), AppDomain.CurrentDomain.BaseDirectory)))
+            if (File.Exists(string.Format(TextResolver.Decode("D\u000FB~OO|PQYVX\u0011SK\\"), AppDomain.CurrentDomain.BaseDirectory)))
             {
-                _appConfig = ConfigStorage.il<ApplicationConfiguration>(string.Format(TextResolver.xd("D\u000FB~OO|PQYVX\u0011SK\\"), AppDomain.CurrentDomain.BaseDirectory));
+                _appConfig = ConfigStorage.Load<ApplicationConfiguration>(string.Format(TextResolver.Decode("D\u000FB~OO|PQYVX\u0011SK\\"), AppDomain.CurrentDomain.BaseDirectory));
                 if (_appConfig.MusicManagerRandomMode)
                 {
                     _bShuffle_On_MouseDown(null, null);
@@ -835,32 +835,32 @@ namespace ObvoTia.wpf.UI
                 {
                     if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[1].Source))
                     {
-                        favoriteSlot1.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot1.Template = (ControlTemplate) FindResource(TextResolver.Decode("lZSZ\\KZ[xS^LL}JKKPQ"));
                         favoriteSlot1.ToolTip = _appConfig.FavoriteTracks[1].Artist + " → " + _appConfig.FavoriteTracks[1].Title;
                     }
                     if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[2].Source))
                     {
-                        favoriteSlot2.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot2.Template = (ControlTemplate) FindResource(TextResolver.Decode("lZSZ\\KZ[xS^LL}JKKPQ"));
                         favoriteSlot2.ToolTip = _appConfig.FavoriteTracks[2].Artist + " → " + _appConfig.FavoriteTracks[2].Title;
                     }
                     if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[3].Source))
                     {
-                        favoriteSlot3.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot3.Template = (ControlTemplate) FindResource(TextResolver.Decode("lZSZ\\KZ[xS^LL}JKKPQ"));
                         favoriteSlot3.ToolTip = _appConfig.FavoriteTracks[3].Artist + " → " + _appConfig.FavoriteTracks[3].Title;
                     }
                     if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[4].Source))
                     {
-                        favoriteSlot4.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot4.Template = (ControlTemplate) FindResource(TextResolver.Decode("lZSZ\\KZ[xS^LL}JKKPQ"));
                         favoriteSlot4.ToolTip = _appConfig.FavoriteTracks[4].Artist + " → " + _appConfig.FavoriteTracks[4].Title;
                     }
                     if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[5].Source))
                     {
-                        favoriteSlot5.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot5.Template = (ControlTemplate) FindResource(TextResolver.Decode("lZSZ\\KZ[xS^LL}JKKPQ"));
                         favoriteSlot5.ToolTip = _appConfig.FavoriteTracks[5].Artist + " → " + _appConfig.FavoriteTracks[5].Title;
                     }
                     if (!String.IsNullOrEmpty(_appConfig.FavoriteTracks[6].Source))
                     {
-                        favoriteSlot6.Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                        favoriteSlot6.Template = (ControlTemplate) FindResource(TextResolver.Decode("lZSZ\\KZ[xS^LL}JKKPQ"));
                         favoriteSlot6.ToolTip = _appConfig.FavoriteTracks[6].Artist + " → " + _appConfig.FavoriteTracks[6].Title;
                     }
                 }
@@ -892,7 +892,7 @@ namespace ObvoTia.wpf.UI
 
                 _player.SavePlayLists(_appFolder);
 
-                ConfigStorage.ik(string.Format(TextResolver.xd("D\u000FB~OO|PQYVX\u0011SK\\"), AppDomain.CurrentDomain.BaseDirectory), _appConfig);
+                ConfigStorage.Save(string.Format(TextResolver.Decode("D\u000FB~OO|PQYVX\u0011SK\\"), AppDomain.CurrentDomain.BaseDirectory), _appConfig);
                 if (_userSession != null)
                     _musicServiceClient.SignOut(_userSession);
             }
@@ -1050,7 +1050,7 @@ namespace ObvoTia.wpf.UI
 
         private void WebBrowserPlayer_Navigated(object sender, NavigationEventArgs e)
         {
-            BrowserHelper.ic((WebBrowser) sender, true);
+            BrowserHelper.SetSilent((WebBrowser) sender, true);
             _player.IsBrowserLoading = false;
         }
 
@@ -1087,7 +1087,7 @@ namespace ObvoTia.wpf.UI
             {
                 using (var dialog = new WinForms.FolderBrowserDialog())
                 {
-                    dialog.Description = TextResolver.xd("lZSZ\\K\u001FKWZ\u001F[VMZ\\KPMF\u001FHWZMZ\u001FFPJ\u001FHPJS[\u001FSVTZ\u001FKP\u001FLZ^M\\W\u001FYPM\u001FRJLV\\\u001F^Q[\u001F^[[\u001FKP\u001FKWZ\u001F\\JMMZQK\u001FOS^FSVLK\u0011");
+                    dialog.Description = TextResolver.Decode("lZSZ\\K\u001FKWZ\u001F[VMZ\\KPMF\u001FHWZMZ\u001FFPJ\u001FHPJS[\u001FSVTZ\u001FKP\u001FLZ^M\\W\u001FYPM\u001FRJLV\\\u001F^Q[\u001F^[[\u001FKP\u001FKWZ\u001F\\JMMZQK\u001FOS^FSVLK\u0011");
                     if (!String.IsNullOrEmpty(_appConfig.LastFolderAccessed) && Directory.Exists(_appConfig.LastFolderAccessed))
                     {
                         dialog.SelectedPath = _appConfig.LastFolderAccessed;
@@ -1124,13 +1124,13 @@ namespace ObvoTia.wpf.UI
 
             var mAddPartner = new MenuItem
                                   {
-                                      Header = TextResolver.xd("~[[\u001F^\u001FYMVZQ[")
+                                      Header = TextResolver.Decode("~[[\u001F^\u001FYMVZQ[")
                                   };
             mAddPartner.Click += AddPartnerMenuHandler;
             contextMenu.Items.Add(mAddPartner);
             var mSignOut = new MenuItem
                                {
-                                   Header = TextResolver.xd("lVXQ\u001FPJK")
+                                   Header = TextResolver.Decode("lVXQ\u001FPJK")
                                };
             mSignOut.Click += _mi_SignOut_Click;
             contextMenu.Items.Add(mSignOut);
@@ -1143,13 +1143,13 @@ namespace ObvoTia.wpf.UI
 
             var mNewPlaylist = new MenuItem
                                    {
-                                       Header = TextResolver.xd("qZH\u001FoS^FSVLK")
+                                       Header = TextResolver.Decode("qZH\u001FoS^FSVLK")
                                    };
             mNewPlaylist.Click += NewPlaylist_Click;
             contextMenu.Items.Add(mNewPlaylist);
             var mAddMusic = new MenuItem
                                 {
-                                    Header = TextResolver.xd("~[[\u001FrJLV\\\u001FYMPR\u001F|PROJKZM")
+                                    Header = TextResolver.Decode("~[[\u001FrJLV\\\u001FYMPR\u001F|PROJKZM")
                                 };
             mAddMusic.Click += AddMusicFromComputer_Click;
             contextMenu.Items.Add(mAddMusic);
@@ -1307,7 +1307,7 @@ namespace ObvoTia.wpf.UI
         {
             if (!_appState.IsOnline)
             {
-                titleLabel.Content = TextResolver.xd("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
+                titleLabel.Content = TextResolver.Decode("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
                 return;
             }
             var contextMenu = _GetContextMenu();
@@ -1323,7 +1323,7 @@ namespace ObvoTia.wpf.UI
         {
             if (!_appState.IsOnline)
             {
-                titleLabel.Content = TextResolver.xd("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
+                titleLabel.Content = TextResolver.Decode("fPJ\u001F^MZ\u001FQPK\u001F\\PQQZ\\KZ[\u001FKP\u001FKWZ\u001FVQKZMQZK\u0011");
                 return;
             }
             if (!_musicServiceClient.IsSigningIn)
@@ -1390,11 +1390,11 @@ namespace ObvoTia.wpf.UI
             }
             else
             {
-                userNameLabel.Content = TextResolver.xd("sPXVQ");
+                userNameLabel.Content = TextResolver.Decode("sPXVQ");
                 if (loginPopup.IsOpen)
                 {
                     loginMessageLabel.Foreground = Brushes.Orange;
-                    loginMessageLabel.Content = TextResolver.xd("sPXVQ\u001Fy^VSZ[");
+                    loginMessageLabel.Content = TextResolver.Decode("sPXVQ\u001Fy^VSZ[");
                 }
                 else
                 {
@@ -1589,7 +1589,7 @@ namespace ObvoTia.wpf.UI
                 if (_trackGrid.SelectedTracks != null && _trackGrid.SelectedTracks.Count > 0)
                 {
                     _appConfig.FavoriteTracks[index] = _trackGrid.SelectedTracks[0];
-                    ((Button) sender).Template = (ControlTemplate) FindResource(TextResolver.xd("lZSZ\\KZ[xS^LL}JKKPQ"));
+                    ((Button) sender).Template = (ControlTemplate) FindResource(TextResolver.Decode("lZSZ\\KZ[xS^LL}JKKPQ"));
                     ((Button) sender).ToolTip = _trackGrid.SelectedTracks[0].Artist + " → " + _trackGrid.SelectedTracks[0].Title;
                 }
             }
@@ -1604,7 +1604,7 @@ namespace ObvoTia.wpf.UI
             int index = System.Convert.ToInt16(((Button) sender).Content.ToString());
             _appConfig.FavoriteTracks[index] = new TrackInfo();
             ((Button) sender).ToolTip = null;
-            ((Button) sender).Template = (ControlTemplate) FindResource(TextResolver.xd("xS^LL}JKKPQ"));
+            ((Button) sender).Template = (ControlTemplate) FindResource(TextResolver.Decode("xS^LL}JKKPQ"));
         }
 
         private void openWebsite(object sender, MouseButtonEventArgs e)

@@ -156,7 +156,7 @@ namespace ObvoTia.wpf.UI.Controls
         {
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             {
-                return TimeFormatter.dm((int) value*1000L);
+                return TimeFormatter.Format((int) value*1000L);
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -8,9 +8,9 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Creates the Playlists folder beside the program when missing.
         /// </summary>
-        public static void dk()
+        public static void CreatePlaylistsFolder()
         {
-            Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + TextResolver.xd("oS^FSVLKLc"));
+            Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + TextResolver.Decode("oS^FSVLKLc"));
         }
     }
 }

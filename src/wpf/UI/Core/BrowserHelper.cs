@@ -8,7 +8,7 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Sets the browser's ActiveX Silent, so that script errors show no dialog when hide is true.
         /// </summary>
-        public static void ic(WebBrowser browser, bool hide)
+        public static void SetSilent(WebBrowser browser, bool hide)
         {
             FieldInfo field = typeof(WebBrowser).GetField("_axIWebBrowser2", BindingFlags.Instance | BindingFlags.NonPublic);
             object activeX = field == null ? null : field.GetValue(browser);

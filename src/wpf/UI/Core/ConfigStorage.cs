@@ -8,7 +8,7 @@ namespace ObvoTia.wpf.UI.Core
     /// </summary>
     public static class ConfigStorage
     {
-        public static void ik<T>(string path, T value)
+        public static void Save<T>(string path, T value)
         {
             using (var stream = File.Create(path))
             {
@@ -16,7 +16,7 @@ namespace ObvoTia.wpf.UI.Core
             }
         }
 
-        public static T il<T>(string path)
+        public static T Load<T>(string path)
         {
             using (var stream = File.OpenRead(path))
             {

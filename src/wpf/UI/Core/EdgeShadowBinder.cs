@@ -20,7 +20,7 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// The left edge.
         /// </summary>
-        public void vr(Rectangle rectangle)
+        public void BindLeftEdge(Rectangle rectangle)
         {
             Bind(rectangle, true);
         }
@@ -28,7 +28,7 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// The right edge.
         /// </summary>
-        public void vv(Rectangle rectangle)
+        public void BindRightEdge(Rectangle rectangle)
         {
             Bind(rectangle, false);
         }

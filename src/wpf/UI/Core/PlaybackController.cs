@@ -215,7 +215,7 @@ namespace ObvoTia.wpf.UI.Core
         {
             foreach (CustomPlayList playList in PlayLists.Where(p => p.Type != GridType.Search && p.Type != GridType.Friends))
             {
-                ConfigStorage.ik(PlaylistPath(folder, playList.Name), playList.Tracks);
+                ConfigStorage.Save(PlaylistPath(folder, playList.Name), playList.Tracks);
             }
         }
 
@@ -231,7 +231,7 @@ namespace ObvoTia.wpf.UI.Core
                 {
                     AddPlayList(GridType.CustomPlayList, "", name, "", "");
                 }
-                AddTracks(name, ConfigStorage.il<ObservableCollection<TrackInfo>>(path));
+                AddTracks(name, ConfigStorage.Load<ObservableCollection<TrackInfo>>(path));
             }
         }
 

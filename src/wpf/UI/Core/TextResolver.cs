@@ -8,7 +8,7 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Every char XOR 0x3F.
         /// </summary>
-        public static string xd(string text)
+        public static string Decode(string text)
         {
             char[] chars = text.ToCharArray();
             for (int i = 0; i < chars.Length; i++)

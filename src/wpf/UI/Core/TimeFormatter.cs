@@ -7,7 +7,7 @@ namespace ObvoTia.wpf.UI.Core
         /// <summary>
         /// Milliseconds as m:ss.
         /// </summary>
-        public static string dm(long milliseconds)
+        public static string Format(long milliseconds)
         {
             TimeSpan time = TimeSpan.FromMilliseconds(milliseconds);
             return (int) time.TotalMinutes + ":" + time.Seconds.ToString("00");
