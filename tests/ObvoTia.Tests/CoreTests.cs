@@ -8,7 +8,7 @@ namespace ObvoTia.Tests
     public class CoreTests
     {
         [Fact]
-        public void SettingsWrittenByIkComeBackByIl()
+        public void SettingsSavedComeBackByLoad()
         {
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             var settings = new ApplicationConfiguration
@@ -39,13 +39,13 @@ namespace ObvoTia.Tests
         }
 
         [Fact]
-        public void XdDecodesTheWindowsTexts()
+        public void DecodeReadsTheWindowsTexts()
         {
             Assert.Equal("Login Failed", TextResolver.Decode("sPXVQ\u001Fy^VSZ["));
         }
 
         [Fact]
-        public void DmFormatsMinutesAndSeconds()
+        public void FormatGivesMinutesAndSeconds()
         {
             Assert.Equal("2:05", TimeFormatter.Format(125*1000));
         }

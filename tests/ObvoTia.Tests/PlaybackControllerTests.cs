@@ -109,7 +109,7 @@ namespace ObvoTia.Tests
         }
 
         [Fact]
-        public void ListsWrittenByUdComeBackByUg()
+        public void SavedListsComeBackByLoadPlayLists()
         {
             PlaybackController controller = NewController();
             controller.AddTracks("Main", new[] {Track("/a.mp3", "A", "Ann"), Track("/b.mp3", "B")});
