@@ -79,9 +79,9 @@ namespace ObvoTia.wpf.UI
             LeftMenuBuild();
             ConnectService();
 
-            var borderClock = new EdgeShadowBinder(this);
-            borderClock.BindLeftEdge(leftEdgeRectangle);
-            borderClock.BindRightEdge(rightEdgeRectangle);
+            var edgeBinder = new EdgeShadowBinder(this);
+            edgeBinder.BindLeftEdge(leftEdgeRectangle);
+            edgeBinder.BindRightEdge(rightEdgeRectangle);
 
             AppBootstrapper.CreatePlaylistsFolder();
             friendsNode.Items.SortDescriptions.Add(new SortDescription(TextResolver.Decode("wZ^[ZM"), ListSortDirection.Ascending));
