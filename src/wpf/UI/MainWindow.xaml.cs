@@ -729,8 +729,7 @@ namespace ObvoTia.wpf.UI
                 {
                     return;
                 }
-                var regex = new Regex("[\\\\/:*?\"<>|]");
-                newName = regex.Replace(newName, "");
+                newName = Regex.Replace(newName, "[\\\\/:*?\"<>|]", "");
                 foreach (TreeViewItem item in playlistsNode.Items)
                 {
                     if (((StackPanel) item.Header).Tag.ToString().ToLower() == newName.ToLower())
